@@ -255,7 +255,7 @@ namespace CVCalc
             double Di = work.inletPipeData.size_mm;
             double D0 = work.outletPipeData.size_mm;
             double D = GetSizeIdData(work.valveSizeId).size_mm;
-            CalcPipeReducerVals(D, Di, D0, ref Kc, ref XT);
+            CalcPipeReducerVals(D, Di, D0, out Kc, out XT);
 
             double FLP = CalcFp_New(cv, D, Di, D0, Kc);
             double Flp = CalcFlp(cv, FL, D, XT);

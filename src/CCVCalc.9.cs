@@ -266,6 +266,7 @@ namespace CVCalc
             RPSR = 13,
             SYDA = 14,
             SYSR = 15,
+            BASIC = 16,
         }
 
         public struct ActuatorSizingInput
@@ -399,6 +400,7 @@ namespace CVCalc
         /// </summary>
         public enum FailPosition : int
         {
+            NotApplicable = 0,
             Open = 1,
             Close = 2,
         }
@@ -684,6 +686,7 @@ namespace CVCalc
         /// </summary>
         public enum VSActuatorModel : int
         {
+            None = 0,
             RPSR = 41,
             RPDA = 42,
         }
@@ -905,6 +908,16 @@ namespace CVCalc
             CVEZ = 6,
             Series_45 = 7,
             Camflex_35K = 8,
+            AT_82_Series = 9,
+            AT_88_Series = 10,
+            AT_92_30_Series = 11,
+            AT_92_60_Series = 12,
+            C5 = 13,
+            Cavitrol = 14,
+            DirectSprung = 15,
+            ESII = 16,
+            V150_300 = 17,
+            V260_160 = 18,
         }
 
         public enum ValveSupplier : int

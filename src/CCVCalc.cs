@@ -75,7 +75,7 @@ namespace CVCalc
         #region Member Fields
 
         private CalcWork work;
-        private bool isValSpeQSizing;
+        private bool bValSpeQSizing;
 
         #endregion
 

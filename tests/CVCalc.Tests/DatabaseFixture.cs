@@ -1,0 +1,40 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using Xunit;
+
+namespace CVCalc.Tests
+{
+    /// <summary>Builds a temporary database file from data/CVCalc.sql for the tests.</summary>
+    public class DatabaseFixture : IDisposable
+    {
+        public string DbFile { get; }
+
+        public DatabaseFixture()
+        {
+            DbFile = Path.Combine(Path.GetTempPath(), "cvcalc-test-" + Guid.NewGuid().ToString("N") + ".db");
+            string script = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "CVCalc.sql"));
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + DbFile))
+            {
+                conn.Open();
+                using (SQLiteCommand cmd = new SQLiteCommand(script, conn)) cmd.ExecuteNonQuery();
+            }
+        }
+
+        public CCVCalc NewCalc()
+        {
+            CCVCalc calc = new CCVCalc();
+            calc.SetDataSource(DbFile);
+            return calc;
+        }
+
+        public void Dispose()
+        {
+            SQLiteConnection.ClearAllPools();
+            File.Delete(DbFile);
+        }
+    }
+
+    [CollectionDefinition("db")]
+    public class DatabaseCollection : ICollectionFixture<DatabaseFixture> { }
+}
