@@ -33,6 +33,7 @@ namespace CalcCommon
             // Mass flow
             lbsPerHr = 31, LBPHR = lbsPerHr,
             kgPerHr = 32,
+            lbsPerSec = 33,
             // Actual volume flow (liquids, or gas at flowing conditions)
             gpm = 41, uomGpm = gpm,
             m3PerHr = 42, ACMH = m3PerHr,
@@ -120,6 +121,7 @@ namespace CalcCommon
             { UOM.degR, new UnitDef(UnitKind.Temperature, 5.0 / 9.0) },
             { UOM.lbsPerHr, new UnitDef(UnitKind.MassFlow, 0.45359237) },
             { UOM.kgPerHr, new UnitDef(UnitKind.MassFlow, 1.0) },
+            { UOM.lbsPerSec, new UnitDef(UnitKind.MassFlow, 0.45359237 * 3600.0) },
             { UOM.gpm, new UnitDef(UnitKind.VolFlow, 0.227124707) },
             { UOM.m3PerHr, new UnitDef(UnitKind.VolFlow, 1.0) },
             { UOM.M3, new UnitDef(UnitKind.VolFlow, 3600.0) },

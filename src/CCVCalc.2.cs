@@ -203,11 +203,10 @@ namespace CVCalc
             TValue velocity = default(TValue);
             double v1flow = flowRate.ConvertTo(UOM.ACMH, density, FluidState.fsGas).value;
             double actualDensity = density.actual.ConvertTo(UOM.kgm3).value;
-            // The ACMH flow is divided by the density in kg/m3 and by 3600 before it is taken as
-            // m3/s.
-            double d = v1flow / actualDensity / 3600.0;  //Convert flow to m3/sec
+            // The ACMH flow is divided by 3600 to give m3/s.
+            double d = v1flow / 3600.0;  //Convert flow to m3/sec
             double d1 = default(double);
-            TValue dSize = new TValue { value = size, uomId = (int)UOM.ft };
+            TValue dSize = new TValue { value = size, uomId = (int)UOM.inch };
             d1 = dSize.ConvertTo(UOM.m).value;
             double area = Math.PI * Math.Pow(d1 / 2.0, 2.0);
             // A zero diameter gives zero velocity instead of a division by zero.
@@ -220,7 +219,7 @@ namespace CVCalc
         private TValue CalcLiqVelocity(TValue flowRate, double diam_in, double specGrav)
         {
             TValue velocity = default(TValue);
-            double q2 = flowRate.ConvertTo(UOM.gpm, specGrav, false).value;
+            double q2 = flowRate.ConvertTo(UOM.lbsPerSec, specGrav, false).value;
             TValue areaT = new TValue { value = Math.PI * Math.Pow(diam_in / 2.0, 2.0), uomId = (int)UOM.inch2 };
             double da = areaT.ConvertTo(UOM.ft2).value;
             // The density of water, 62.305 lb/ft3, times the specific gravity. The reciprocal is

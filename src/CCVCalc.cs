@@ -575,6 +575,7 @@ namespace CVCalc
                     // SizeAllCasesNew.
                     sizeCase.cvTotal = work.attenujet == false ? sizeCase.valveCv : (Math.Sqrt(1.0 / (1.0 / (Math.Pow(sizeCase.valveCv, 2.0)) + 1.0 / (Math.Pow(sizeCase.attenujetCv, 2.0)))));
                     sizeCase.xSizing = work.xSizing;
+                    sizeCase.chokedFlow = work.chokedFlow;
                     sizeCase.valveFL = work.valveFL;
                     // Calc Critical Pressure for Two Phase Flow
                     if (bValSpeQSizing && work.fluidData.fluidState == FluidState.LIQUID)
