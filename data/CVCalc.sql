@@ -146,3 +146,70 @@ INSERT INTO ACTUATOR_NUMBER_M VALUES
  (9, 'RPDA-1', 1, 0, 0.1, 0, 1.0, 2, NULL, NULL, NULL, NULL, 1, NULL),
  (10, 'RPDA-3', 1, 0, 0.3, 0, 1.5, 2, NULL, NULL, NULL, NULL, 2, NULL),
  (11, 'RPDA-10', 1, 0, 1.0, 0, 2.0, 3, NULL, NULL, NULL, NULL, 3, NULL);
+
+-- Reduced-port 6"x4" valve (size 104)
+INSERT INTO VALVE_CV_PCT_OPEN_L VALUES
+ (1, 109, 104, 0, 0), (1, 109, 104, 10, 3), (1, 109, 104, 25, 15), (1, 109, 104, 50, 60), (1, 109, 104, 75, 130), (1, 109, 104, 100, 200),
+ (1, 108, 104, 0, 0), (1, 108, 104, 25, 40), (1, 108, 104, 50, 120), (1, 108, 104, 100, 350);
+
+-- The outside sizing program's parallel set (same columns). Here they show the same sample rows.
+CREATE VIEW BELNETOR_VALVE_SIZE_PLUS_REDUCED_PORT_M AS SELECT * FROM VALVE_SIZE_PLUS_REDUCED_PORT_M;
+CREATE VIEW BELNETOR_FREQUENCY_AWEIGHTING_FACTOR_S AS SELECT * FROM FREQUENCY_AWEIGHTING_FACTOR_S;
+CREATE VIEW BELNETOR_BELOW_GRADE_NOISE_FACTOR_S AS SELECT * FROM BELOW_GRADE_NOISE_FACTOR_S;
+CREATE VIEW BELNETOR_VALVE_LIMITS_S AS SELECT * FROM VALVE_LIMITS_S;
+CREATE VIEW BELNETOR_VALVE_CV_PCT_OPEN_L AS SELECT * FROM VALVE_CV_PCT_OPEN_L;
+CREATE VIEW BELNETOR_VALVE_FL_S AS SELECT * FROM VALVE_FL_S;
+CREATE VIEW BELNETOR_VALVE_FD_S AS SELECT * FROM VALVE_FD_S;
+CREATE VIEW BELNETOR_VALVE_XT_S AS SELECT * FROM VALVE_XT_S;
+CREATE VIEW BELNETOR_VALVE_XFZ_S AS SELECT * FROM VALVE_XFZ_S;
+CREATE VIEW BELNETOR_VALVE_AETA_S AS SELECT * FROM VALVE_AETA_S;
+CREATE VIEW BELNETOR_D0_FACTOR_S AS SELECT * FROM D0_FACTOR_S;
+CREATE VIEW BELNETOR_NOISE_CONSTANTS_S AS SELECT * FROM NOISE_CONSTANTS_S;
+CREATE VIEW BELNETOR_NOISE_CURVE_DATA_S AS SELECT * FROM NOISE_CURVE_DATA_S;
+CREATE VIEW BELNETOR_VALVE_SIGMA_MR_S AS SELECT * FROM VALVE_SIGMA_MR_S;
+CREATE VIEW BELNETOR_VALVE_SIGMA_REF_DATA_S AS SELECT * FROM VALVE_SIGMA_REF_DATA_S;
+CREATE VIEW BELNETOR_ATTENUJET_DATA_S AS SELECT * FROM ATTENUJET_DATA_S;
+CREATE VIEW BELNETOR_ATTENUJET_SIZING_CV_L AS SELECT * FROM ATTENUJET_CV_L;
+
+-- Outside program ids: ID_TYPE 1 valve model, 2 trim, 3 pipe size, 4 pipe schedule, 5 unit,
+-- 6 fluid state, 7 seat type, 8 air action (VSFailPosition 1 closed, 2 open).
+CREATE TABLE BELNETOR_VALSPEQ_ID_MAP (ID_TYPE INT, VALSPEQ_ID INT, CVRSPEQ_ID INT);
+INSERT INTO BELNETOR_VALSPEQ_ID_MAP VALUES
+ (1, 77, 1), (1, 78, 1), (1, 79, 1),
+ (2, 134, 108), (2, 135, 109), (2, 136, 110), (2, 137, 112), (2, 138, 114), (2, 139, 109), (2, 140, 110), (2, 141, 114), (2, 142, 112),
+ (3, 202, 2), (3, 203, 3), (3, 204, 4), (3, 206, 6), (3, 208, 8),
+ (4, 1, 40),
+ (5, 301, 11), (5, 302, 1), (5, 303, 12), (5, 304, 2), (5, 305, 13), (5, 306, 3), (5, 310, 21), (5, 311, 22),
+ (5, 320, 31), (5, 321, 32), (5, 322, 41), (5, 323, 42), (5, 324, 51), (5, 330, 91), (5, 331, 92),
+ (5, 340, 71), (5, 341, 72), (5, 350, 111), (5, 360, 131),
+ (6, 1, 1), (6, 2, 2), (6, 3, 2),
+ (7, 18, 18), (7, 19, 19),
+ (8, 1, 2), (8, 2, 1);
+
+CREATE TABLE BELNETOR_VALSPEQ_REDUCED_PORT_MAP (VALSPEQ_INLET_SIZE_ID INT, VALSPEQ_VALVE_SIZE_ID INT, CVRSPEQ_ID INT);
+INSERT INTO BELNETOR_VALSPEQ_REDUCED_PORT_MAP VALUES (206, 204, 104);
+
+-- IEC trim type of the outside program's trims (3 and 4 set Fb)
+CREATE TABLE TRIMTYPE_M (TRIM_TYPE_ID INT, IEC_ID INT);
+INSERT INTO TRIMTYPE_M VALUES (134, 1), (135, 1), (136, 2), (137, 4), (138, 3), (139, 1), (140, 2), (141, 3), (142, 4);
+
+-- Messages for the outside program: its code (VALSPEQ_ID, here the message's own id), the
+-- severity (1 error, 2 warning) and rank that choose one code, and the text.
+CREATE TABLE BELNETOR_ERROR_MSG_M (ERROR_MSG_ID INT, VALSPEQ_ID INT, ERROR_MSG_REF TEXT);
+INSERT INTO BELNETOR_ERROR_MSG_M VALUES
+ (3, 3, 'CASE %0: Required Cv exceeds the rated Cv of the valve'),
+ (4, 4, 'CASE %0: Noise level exceeds the valve limit'),
+ (7, 7, 'CASE %0: Pressure drop exceeds the valve limit'),
+ (8, 8, 'CASE %0: Required Cv is outside the control range'),
+ (10, 10, 'No valid input values'),
+ (11, 11, 'CASE %0: Inlet pressure must be greater than outlet pressure'),
+ (12, 12, 'CASE %0: Possible cavitation'),
+ (14, 14, 'CASE %0: Vapor pressure required for a custom fluid'),
+ (17, 17, 'CASE %0: Vapor pressure exceeds the inlet or outlet pressure'),
+ (1040, 1040, 'Required Cv exceeds the oversized valve rating'),
+ (2010, 2010, 'Noise level exceeds the specified limit'),
+ (5140, 5140, 'Body velocity exceeds the maximum liquid velocity');
+CREATE TABLE ERROR_M (ERROR_NO INT, SEVERITY_ID INT, ERROR_RANK INT);
+INSERT INTO ERROR_M VALUES
+ (3, 2, 10), (4, 2, 20), (7, 2, 30), (8, 2, 60), (10, 1, 10), (11, 2, 5), (12, 2, 40), (14, 2, 6), (17, 2, 7),
+ (1040, 2, 15), (2010, 2, 25), (5140, 2, 50);

@@ -88,13 +88,13 @@ namespace CVCalc
 		private TValue CalcMaxLiquidVelocityDiameter(TValue flowRate, double specGrav, TValue maxVelocity, UOM outputUnits)
 		{
 			TValue rtnVal = new TValue();
-			double q = flowRate.ConvertTo(UOM.uomGpm, specGrav, false).value;
-			double maxV = maxVelocity.ConvertTo(UOM.uomFtPerSec).value;
+			double q = flowRate.ConvertTo(UOM.m3PerHr, specGrav, false).value;
+			double maxV = maxVelocity.ConvertTo(UOM.ms).value;
 
-			// Example: 100 gpm at 25 ft/s gives 18.8·√4 = 37.6 before conversion to the output
+			// Example: 100 m3/h at 25 m/s gives 18.8·√4 = 37.6 mm before conversion to the output
 			// units.
 			double Db = 18.8 * Math.Sqrt(q / maxV);
-			rtnVal.Assign(Db, UOM.uomInch);
+			rtnVal.Assign(Db, UOM.mm);
 			rtnVal = rtnVal.ConvertTo(outputUnits);
 			return rtnVal;
 		}
