@@ -213,3 +213,41 @@ CREATE TABLE ERROR_M (ERROR_NO INT, SEVERITY_ID INT, ERROR_RANK INT);
 INSERT INTO ERROR_M VALUES
  (3, 2, 10), (4, 2, 20), (7, 2, 30), (8, 2, 60), (10, 1, 10), (11, 2, 5), (12, 2, 40), (14, 2, 6), (17, 2, 7),
  (1040, 2, 15), (2010, 2, 25), (5140, 2, 50);
+
+-- Outside program's actuator sizing: valve torque factors per supplier (1 Delta, 2 Grove, 3 TK),
+-- size, rating class and seat (18 metal, 19 soft); torque = (PRESSURE_FACTOR * dP psi +
+-- CONSTANT_FACTOR) * SEAT_FACTOR * temperature factor * safety factors.
+CREATE TABLE BELNETOR_FACTORS (SUPPLIER_ID INT, SIZE_ID INT, RATING_CLASS_ID INT, SEAT_RING_TYPE_ID INT,
+ PRESSURE_FACTOR REAL, CONSTANT_FACTOR REAL, SEAT_FACTOR REAL, SHAFT_DIAMETER REAL);
+INSERT INTO BELNETOR_FACTORS VALUES
+ (1, 4, 1, 18, 0.5, 200, 1.2, 1.25), (1, 4, 1, 19, 0.5, 200, 1.0, 1.25), (1, 4, 2, 18, 0.5, 200, 1.2, 1.5),
+ (2, 4, 1, 18, 0.55, 220, 1.2, 1.25), (3, 4, 1, 18, 0.4, 150, 1.1, 1.25), (3, 4, 1, 19, 0.4, 150, 0.9, 1.25);
+
+-- Actuator models (41 RPSR, 42 RPDA) and their action (2 single acting, 3 double acting)
+CREATE TABLE ACTUATORMODEL_M (ACTUATOR_MODEL_ID INT, ACTUATOR_ACTION_ID INT);
+INSERT INTO ACTUATORMODEL_M VALUES (41, 2), (42, 3);
+
+-- Actuator sizes and spring sets name cylinders and springs (0: none)
+CREATE TABLE BELNETOR_ACTUATOR_SIZE_M (BELNETOR_ACTUATOR_SIZE_ID INT, CYLINDER1_SIZE_ID INT, CYLINDER2_SIZE_ID INT);
+INSERT INTO BELNETOR_ACTUATOR_SIZE_M VALUES (10, 1, 0), (20, 1, 1), (30, 2, 0);
+CREATE TABLE BELNETOR_ACTUATOR_SPRING_M (BELNETOR_ACTUATOR_SPRING_ID INT, CYLINDER1_SPRING1_ID INT, CYLINDER1_SPRING2_ID INT,
+ CYLINDER2_SPRING1_ID INT, CYLINDER2_SPRING2_ID INT);
+INSERT INTO BELNETOR_ACTUATOR_SPRING_M VALUES (100, 1, 0, 0, 0), (200, 1, 2, 1, 0), (300, 0, 0, 0, 0);
+CREATE TABLE BELNETOR_CYLINDER_SIZE_M (CYLINDER_SIZE_ID INT, BORE_IN REAL, STROKE_IN REAL);
+INSERT INTO BELNETOR_CYLINDER_SIZE_M VALUES (1, 6, 4), (2, 8, 4);
+CREATE TABLE BELNETOR_SPRING_M (SPRING_NUMBER_ID INT, SPRING_DEFLECTION_IN REAL, SPRING_RATE_LBS_PER_IN REAL);
+INSERT INTO BELNETOR_SPRING_M VALUES (1, 8, 100), (2, 8, 60);
+
+INSERT INTO BELNETOR_ERROR_MSG_M VALUES
+ (5321, 5321, 'Double acting: cylinder torque must exceed the soft seat shutoff and control torques'),
+ (5322, 5322, 'Double acting: cylinder torque must exceed the metal seat shutoff and control torques'),
+ (5323, 5323, 'Fail close: uncompressed spring torque must exceed the soft seat shutoff and control torques'),
+ (5324, 5324, 'Fail close: actuator net torque must exceed the soft seat shutoff and control torques'),
+ (5325, 5325, 'Fail close: uncompressed spring torque must exceed the metal seat shutoff and control torques'),
+ (5326, 5326, 'Fail close: actuator net torque must exceed the metal seat shutoff and control torques'),
+ (5327, 5327, 'Fail open: compressed spring torque must exceed the soft seat shutoff and control torques'),
+ (5328, 5328, 'Fail open: actuator net torque must exceed the soft seat shutoff and control torques'),
+ (5329, 5329, 'Fail open: uncompressed spring torque must exceed the soft seat control torque at 100 psi'),
+ (5330, 5330, 'Fail open: compressed spring torque must exceed the metal seat shutoff and control torques'),
+ (5331, 5331, 'Fail open: actuator net torque must exceed the metal seat shutoff and control torques'),
+ (5332, 5332, 'Fail open: uncompressed spring torque must exceed the metal seat control torque at 100 psi');

@@ -142,7 +142,7 @@ namespace CVCalc
             // The valve data is always reloaded. The actuator data is reloaded only when a model
             // is set.
             work.valve = LoadVSActSizingValveData(work.valve);
-            // A model of 0 means no actuator is chosen. VSActuatorModel has no 0 member, so a
+            // A model of 0 (VSActuatorModel.None) means no actuator is chosen, so a
             // default-initialised work struct skips the actuator lookup entirely.
             if (work.actuator.model != 0)
             {
