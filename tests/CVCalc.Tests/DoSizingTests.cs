@@ -190,6 +190,22 @@ namespace CVCalc.Tests
         }
 
         [Fact]
+        public void DataSourceIsAConnectionOrAFile()
+        {
+            SizingData sd = Input(ValveSeries.TBall, TrimType.QTCV_T1, 3, FluidState.Liquid);
+            sd.caseData.Add(Case(10, 6, 100, UOM.m3PerHr));
+            SizingData sd2 = sd;
+            sd2.caseData = new ArrayList(sd.caseData);
+            Assert.Equal(0, new CCVCalc(new System.Data.SQLite.SQLiteConnection("Data Source=" + db.DbFile)).DoSizing(ref sd, out CalcMessageList msgs));
+            Assert.Equal(0, new CCVCalc(db.DbFile).DoSizing(ref sd2, out msgs));
+            Assert.Equal(100 / 0.865 / 2, ((SizingCase)sd.caseData[0]).cvTotal, 3);
+            Assert.Equal(((SizingCase)sd.caseData[0]).cvTotal, ((SizingCase)sd2.caseData[0]).cvTotal, 9);
+
+            Assert.Equal(-1, new CCVCalc("/nonexistent/cvcalc.db").DoSizing(ref sd2, out msgs));
+            Assert.Contains("unable to open", msgs.GetErrors().Single().msgText);
+        }
+
+        [Fact]
         public void ReducersApplyFpAndFLpToAChokedLiquid()
         {
             // 4" valve in 6" pipe: beta = 101.6 / 152.4, inlet Ki = 0.5(1-b2)^2 + 1 - b2^2.

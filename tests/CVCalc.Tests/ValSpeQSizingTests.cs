@@ -75,6 +75,11 @@ namespace CVCalc.Tests
             // Sonic diameter 1.05 sqrt(Q scfd / sqrt(P2 psia * k * rho2 lb/ft3)) in mm, and its third.
             Assert.True(rec.dSonicDiameter > 0);
             Assert.Equal(1.732 * rec.dSonicDiameter, rec.dSonicDiameter3rd, 6);
+
+            // The other TBall model ids map to the same valve.
+            ValSpeQBelnetorSizingData other = Record(2, 5000, 8);
+            other.iValveModelID = 79;
+            Assert.Equal(rec.dRequiredCvTotal, Run(other).dRequiredCvTotal, 9);
         }
 
         [Fact]
