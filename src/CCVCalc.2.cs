@@ -202,7 +202,6 @@ namespace CVCalc
         {
             TValue velocity = default(TValue);
             double v1flow = flowRate.ConvertTo(UOM.ACMH, density, FluidState.fsGas).value;
-            double actualDensity = density.actual.ConvertTo(UOM.kgm3).value;
             // The ACMH flow is divided by 3600 to give m3/s.
             double d = v1flow / 3600.0;  //Convert flow to m3/sec
             double d1 = default(double);
