@@ -34,10 +34,10 @@ namespace CalcCommon
             lbsPerHr = 31, LBPHR = lbsPerHr,
             kgPerHr = 32,
             lbsPerSec = 33,
+            M3 = 34,    // kg/s, the mass flow of the globe outlet Mach number
             // Actual volume flow (liquids, or gas at flowing conditions)
             gpm = 41, uomGpm = gpm,
             m3PerHr = 42, ACMH = m3PerHr,
-            M3 = 43,
             // Gas volume flow at standard (60 F, 1 atm) and normal (0 C, 1 atm) conditions
             scfh = 51,
             uomScfd = 52,
@@ -122,9 +122,9 @@ namespace CalcCommon
             { UOM.lbsPerHr, new UnitDef(UnitKind.MassFlow, 0.45359237) },
             { UOM.kgPerHr, new UnitDef(UnitKind.MassFlow, 1.0) },
             { UOM.lbsPerSec, new UnitDef(UnitKind.MassFlow, 0.45359237 * 3600.0) },
+            { UOM.M3, new UnitDef(UnitKind.MassFlow, 3600.0) },
             { UOM.gpm, new UnitDef(UnitKind.VolFlow, 0.227124707) },
             { UOM.m3PerHr, new UnitDef(UnitKind.VolFlow, 1.0) },
-            { UOM.M3, new UnitDef(UnitKind.VolFlow, 3600.0) },
             { UOM.scfh, new UnitDef(UnitKind.StdVolFlow, 0.0283168466) },
             { UOM.uomScfd, new UnitDef(UnitKind.StdVolFlow, 0.0283168466 / 24.0) },
             { UOM.nm3PerHr, new UnitDef(UnitKind.NormVolFlow, 1.0) },

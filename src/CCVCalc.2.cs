@@ -512,6 +512,9 @@ namespace CVCalc
                 case ValveSeries.V0_36K:
                 case ValveSeries.C5:
                 case ValveSeries.AT_82_Series:
+                case ValveSeries.CVET:
+                case ValveSeries.CVEZ:
+                case ValveSeries.Series_45:
                     c1 = this.GetValveC1ByValveSize();
                     break;
             }

@@ -32,8 +32,8 @@ namespace CVCalc
             // and DP cases. The value that is being solved for stays 0 until the switch sets it.
             if (input.calcType == CalcType.Cv || input.calcType == CalcType.DP)
             {
-                //get the weight flow in pounds per hour
-                w = input.flowRate.ConvertTo(UOM.lbsPerHr, input.density, FluidState.actual).value;
+                //get the gas flow in standard cubic feet per hour
+                w = input.flowRate.ConvertTo(UOM.scfh, input.density, FluidState.actual).value;
             }
             if (input.calcType == CalcType.Flow || input.calcType == CalcType.DP)
             {
@@ -71,7 +71,7 @@ namespace CVCalc
                 case CalcType.Flow:
                     w = cv * Math.Sqrt(520 / (gravity * t1 * z)) * C1 * .98 * p1 * Math.Sin(y);
                     output.flow.value = w;
-                    output.flow.uomId = (int)UOM.lbsPerHr;
+                    output.flow.uomId = (int)UOM.scfh;
                     output.flow = output.flow.ConvertTo(input.flowRate.uomId, input.density);
                     break;
                 case CalcType.DP:

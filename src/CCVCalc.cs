@@ -518,8 +518,9 @@ namespace CVCalc
                         {
                             work.msgList.AddMessage(WARN_VAPOR_PRESS_EXCEEDS_INLET_OUTLET_PRESS, false, work.currentCase.ToString());
                             sizeCase.valid = false;
-                            // Invalidated here, but continue skips the write-back at the end of
-                            // the loop. The stored case therefore remains valid.
+                            // Written back here, because continue skips the write-back at the end
+                            // of the loop.
+                            work.allCaseData[i] = sizeCase;
                             continue;
                         }
                     }

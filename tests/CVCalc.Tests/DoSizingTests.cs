@@ -166,6 +166,33 @@ namespace CVCalc.Tests
         }
 
         [Fact]
+        public void OlderGlobePathSizesAGasInScfh()
+        {
+            // CVET 4" (C1 35, rated Cv 160) in 6" pipe, air 100 -> 80 psig at 60 F, 5000 lb/h.
+            SizingData sd = Input(ValveSeries.CVET, TrimType.Linear, 1, FluidState.Gas, 6);
+            sd.atmPress.Assign(14.696, UOM.psia);
+            SizingCase c = Case(0, 0, 5000, UOM.lbsPerHr);
+            c.inletPress.Assign(100, UOM.psig);
+            c.outletPress.Assign(80, UOM.psig);
+            c.inletTemp.Assign(60, UOM.degF);
+            sd.caseData.Add(c);
+
+            Assert.Equal(0, Size(ref sd, out CalcMessageList msgs));
+            c = (SizingCase)sd.caseData[0];
+            // Cv = Q / (sqrt(520 / (G T Z)) C1 0.98 p1 sin(y)), Q in scfh, y = 59.6379 / (0.98 C1) sqrt(dp / p1)
+            double scfh = 5000 * 0.45359237 / c.density.std.value / 0.0283168466, y = 59.6379 / (35 * 0.98) * Math.Sqrt(20 / 114.696);
+            double cv = scfh / (Math.Sqrt(520 / (519.67 * c.compressibility)) * 35 * 0.98 * 114.696 * Math.Sin(y));
+            Assert.Equal(cv, c.cvTotal, 6);
+            Assert.Equal(25.0, c.cvTotal, 1);
+            Assert.Equal(5000 * 160 / c.cvTotal, c.fullOpenFlow.value, 3);
+            Assert.True(c.fullOpenDP > 0 && c.pctOpen > 0 && !double.IsNaN(c.noiseLevel.value));
+            // Outlet Mach: W (kg/s) / (bore area * outlet density * sound speed), 4" bore.
+            double rho2 = c.density.actual.value * 94.696 / 114.696, a = Math.Sqrt(1.4 * 8314 * 288.706 / 28.97);
+            Assert.Equal(5000 * 0.45359237 / 3600 / (Math.PI * 0.0508 * 0.0508 * rho2 * a), c.outletMach, 5);
+            Assert.Equal(0.029, c.outletMach, 3);
+        }
+
+        [Fact]
         public void InvalidCasesAreWarnedAndSkipped()
         {
             SizingData sd = Input(ValveSeries.TBall, TrimType.QTCV_T1, 1, FluidState.Gas);
@@ -187,6 +214,15 @@ namespace CVCalc.Tests
             sd.caseData.Add(Case(10, 8, 100000, UOM.kgPerHr));
             Assert.Equal(0, Size(ref sd, out msgs));
             Assert.Contains(3, msgs.GetWarnings().Select(m => m.msgId));
+
+            // Water at 95 C: vapour pressure about 0.85 bara, above the 0.5 bara outlet.
+            sd = Input(ValveSeries.TBall, TrimType.QTCV_T1, 3, FluidState.Liquid);
+            SizingCase hot = Case(3, 0.5, 200, UOM.gpm);
+            hot.inletTemp.Assign(95, UOM.degC);
+            sd.caseData.Add(hot);
+            Assert.Equal(0, Size(ref sd, out msgs));
+            Assert.Equal(17, msgs.GetWarnings().Single().msgId);
+            Assert.False(((SizingCase)sd.caseData[0]).valid);
         }
 
         [Fact]
