@@ -800,8 +800,8 @@ namespace CVCalc
 
         /// <summary>
         /// This enforces a minimum single-spring code for each valve size, checking from the
-        /// largest size threshold down. Rows whose SPRING_CODE_1 holds several "/"-separated codes
-        /// are not checked here.
+        /// largest size threshold down, on each active cylinder. A cylinder whose spring code holds
+        /// several "/"-separated codes is not checked here.
         /// </summary>
         private bool CheckSpringSize(int valveSizeId, ref DataRow actRow)
         {
@@ -818,9 +818,7 @@ namespace CVCalc
                      }
                  }
 
-                // SPRING_CODE_1 is read on both loop passes, so a double-cylinder row checks the
-                // first cylinder's code twice.
-                string[] actSpringCodes = actRow["SPRING_CODE_1"].ToString().Split('/');
+                string[] actSpringCodes = actRow["SPRING_CODE_" + i.ToString()].ToString().Split('/');
                 if (actSpringCodes.Length <= 1)
                 {
                     // A non-numeric single spring code throws a FormatException here.

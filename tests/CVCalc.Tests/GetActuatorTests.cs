@@ -1,4 +1,6 @@
 using System;
+using System.Data.SQLite;
+using System.IO;
 using Xunit;
 using static CalcCommon.CCalcCommon;
 using static CVCalc.CCVCalc;
@@ -18,7 +20,7 @@ namespace CVCalc.Tests
         private readonly DatabaseFixture db;
         public GetActuatorTests(DatabaseFixture db) { this.db = db; }
 
-        private ActuatorSizingOutput Select(ActuatorSeries series, ActuatorType type, double maxDpPsi, out CalcMessageList msgs)
+        private ActuatorSizingOutput Select(ActuatorSeries series, ActuatorType type, double maxDpPsi, out CalcMessageList msgs, CCVCalc calc = null)
         {
             ActuatorSizingInput input = new ActuatorSizingInput
             {
@@ -29,7 +31,7 @@ namespace CVCalc.Tests
             input.temp.Assign(68, UOM.degF);
             input.supplyPress.Assign(80, UOM.psig);
             input.atmPress.Assign(14.7, UOM.psia);
-            return db.NewCalc().GetActuator(input, out msgs);
+            return (calc ?? db.NewCalc()).GetActuator(input, out msgs);
         }
 
         [Fact]
@@ -59,6 +61,36 @@ namespace CVCalc.Tests
             Assert.Equal("RPSR-14-15", Select(ActuatorSeries.RPSR, ActuatorType.SpringReturnFailOpen, 600, out msgs).modelNumber);
             // No actuator reaches the breakout of 5000 psid: the empty output.
             Assert.Null(Select(ActuatorSeries.RPSR, ActuatorType.SpringReturnFailClosed, 5000, out msgs).modelNumber);
+        }
+
+        [Fact]
+        public void EverySpringOfADoubleCylinderMeetsTheMinimumForTheValveSize()
+        {
+            // Without the single-cylinder rows RPSR-D-10 (springs 10 and 10) is chosen; a second
+            // spring '6' (same figures as 10) is below the 4" minimum of 8, so no actuator qualifies.
+            string file = Path.Combine(Path.GetTempPath(), "cvcalc-act-" + Guid.NewGuid().ToString("N") + ".db");
+            File.Copy(db.DbFile, file);
+            try
+            {
+                Execute(file, "INSERT INTO ACTUATOR_SPRING_M VALUES (5, '6', 150, 80, 4); DELETE FROM ACTUATOR_NUMBER_M WHERE ACTUATOR_NUMBER_REF LIKE 'RPSR%' AND DOUBLE_CYL_FLAG = 0;");
+                Assert.Equal("RPSR-D-10", Select(ActuatorSeries.RPSR, ActuatorType.SpringReturnFailClosed, 100, out CalcMessageList msgs, new CCVCalc(file)).modelNumber);
+                Execute(file, "UPDATE ACTUATOR_NUMBER_M SET SPRING_CODE_2 = '6' WHERE ACTUATOR_NUMBER_REF = 'RPSR-D-10';");
+                Assert.Null(Select(ActuatorSeries.RPSR, ActuatorType.SpringReturnFailClosed, 100, out msgs, new CCVCalc(file)).modelNumber);
+            }
+            finally
+            {
+                SQLiteConnection.ClearAllPools();
+                File.Delete(file);
+            }
+        }
+
+        private static void Execute(string file, string sql)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + file))
+            {
+                conn.Open();
+                using (SQLiteCommand cmd = new SQLiteCommand(sql, conn)) cmd.ExecuteNonQuery();
+            }
         }
 
         [Fact]
