@@ -13,11 +13,15 @@ namespace CVCalc.Tests
         public DatabaseFixture()
         {
             DbFile = Path.Combine(Path.GetTempPath(), "cvcalc-test-" + Guid.NewGuid().ToString("N") + ".db");
-            string script = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "CVCalc.sql"));
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + DbFile))
+            Execute(DbFile, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "CVCalc.sql")));
+        }
+
+        public static void Execute(string file, string sql)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + file))
             {
                 conn.Open();
-                using (SQLiteCommand cmd = new SQLiteCommand(script, conn)) cmd.ExecuteNonQuery();
+                using (SQLiteCommand cmd = new SQLiteCommand(sql, conn)) cmd.ExecuteNonQuery();
             }
         }
 

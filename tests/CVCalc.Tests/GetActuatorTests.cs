@@ -72,24 +72,15 @@ namespace CVCalc.Tests
             File.Copy(db.DbFile, file);
             try
             {
-                Execute(file, "INSERT INTO ACTUATOR_SPRING_M VALUES (5, '6', 150, 80, 4); DELETE FROM ACTUATOR_NUMBER_M WHERE ACTUATOR_NUMBER_REF LIKE 'RPSR%' AND DOUBLE_CYL_FLAG = 0;");
+                DatabaseFixture.Execute(file, "INSERT INTO ACTUATOR_SPRING_M VALUES (5, '6', 150, 80, 4); DELETE FROM ACTUATOR_NUMBER_M WHERE ACTUATOR_NUMBER_REF LIKE 'RPSR%' AND DOUBLE_CYL_FLAG = 0;");
                 Assert.Equal("RPSR-D-10", Select(ActuatorSeries.RPSR, ActuatorType.SpringReturnFailClosed, 100, out CalcMessageList msgs, new CCVCalc(file)).modelNumber);
-                Execute(file, "UPDATE ACTUATOR_NUMBER_M SET SPRING_CODE_2 = '6' WHERE ACTUATOR_NUMBER_REF = 'RPSR-D-10';");
+                DatabaseFixture.Execute(file, "UPDATE ACTUATOR_NUMBER_M SET SPRING_CODE_2 = '6' WHERE ACTUATOR_NUMBER_REF = 'RPSR-D-10';");
                 Assert.Null(Select(ActuatorSeries.RPSR, ActuatorType.SpringReturnFailClosed, 100, out msgs, new CCVCalc(file)).modelNumber);
             }
             finally
             {
                 SQLiteConnection.ClearAllPools();
                 File.Delete(file);
-            }
-        }
-
-        private static void Execute(string file, string sql)
-        {
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + file))
-            {
-                conn.Open();
-                using (SQLiteCommand cmd = new SQLiteCommand(sql, conn)) cmd.ExecuteNonQuery();
             }
         }
 
