@@ -111,10 +111,10 @@ namespace CVCalc
                         case UOM.mpag:
                             partial = partial.ConvertTo(UOM.mpag);
                             break;
-                        // mmHg has no gauge form, so the value goes through psia using the work
-                        // atmospheric pressure before it is converted to mmHg.
+                        // mmHg has no gauge form, so the difference is tagged psia, which only
+                        // rescales it to mmHg with no atmospheric offset.
                         case UOM.mmHg:
-                            partial = partial.ConvertTo(UOM.psia, work.atmPress);
+                            partial.uomId = (int)UOM.psia;
                             partial = partial.ConvertTo(UOM.mmHg);
                             break;
                     }
@@ -205,7 +205,7 @@ namespace CVCalc
                             partial = partial.ConvertTo(UOM.mpag);
                             break;
                         case UOM.mmHg:
-                            partial = partial.ConvertTo(UOM.psia, work.atmPress);
+                            partial.uomId = (int)UOM.psia;
                             partial = partial.ConvertTo(UOM.mmHg);
                             break;
                     }

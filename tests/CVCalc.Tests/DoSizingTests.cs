@@ -163,6 +163,15 @@ namespace CVCalc.Tests
             Assert.Equal(c.cvTotal / 160 * 100, c.pctOpen, 2);   // linear trim: % open = % flow
             Assert.Equal(160 * Math.Sqrt(dpPsi) * 0.227124707, c.fullOpenFlow.value, 1);
             Assert.Equal(Math.Pow(gpm / 160, 2) * 6.894757 / 100, c.fullOpenDP, 3);
+
+            // The same case in mmHg: the full-open drop is rescaled, with no atmosphere added.
+            sd = Input(ValveSeries.CVET, TrimType.Linear, 3, FluidState.Liquid);
+            c = Case(10, 6, 100, UOM.m3PerHr);
+            c.inletPress = c.inletPress.ConvertTo(UOM.mmHg);
+            c.outletPress = c.outletPress.ConvertTo(UOM.mmHg);
+            sd.caseData.Add(c);
+            Assert.Equal(0, Size(ref sd, out msgs));
+            Assert.Equal(Math.Pow(gpm / 160, 2) * 6.894757 / 0.133322368, ((SizingCase)sd.caseData[0]).fullOpenDP, 0.05);
         }
 
         [Fact]
@@ -190,6 +199,16 @@ namespace CVCalc.Tests
             double rho2 = c.density.actual.value * 94.696 / 114.696, a = Math.Sqrt(1.4 * 8314 * 288.706 / 28.97);
             Assert.Equal(5000 * 0.45359237 / 3600 / (Math.PI * 0.0508 * 0.0508 * rho2 * a), c.outletMach, 5);
             Assert.Equal(0.029, c.outletMach, 3);
+
+            // The same case in mmHg: the full-open drop is rescaled, with no atmosphere added.
+            double dpPsi = c.fullOpenDP;
+            sd = Input(ValveSeries.CVET, TrimType.Linear, 1, FluidState.Gas, 6);
+            sd.atmPress.Assign(14.696, UOM.psia);
+            c.inletPress = c.inletPress.ConvertTo(UOM.mmHg, sd.atmPress);
+            c.outletPress = c.outletPress.ConvertTo(UOM.mmHg, sd.atmPress);
+            sd.caseData.Add(c);
+            Assert.Equal(0, Size(ref sd, out msgs));
+            Assert.Equal(dpPsi * 6.894757 / 0.133322368, ((SizingCase)sd.caseData[0]).fullOpenDP, 3);
         }
 
         [Fact]
