@@ -174,7 +174,7 @@ namespace CVCalc
             // This is a single Newton step on the Redlich-Kwong form, starting from Z = 1. It is
             // not an iterated solution.
             double num = (Z + B) - 1 - B * A / (B + 1) + Math.Pow(B, 2) * A / (B * Z + Math.Pow(Z, 2));
-            double den = B * A / Math.Pow(B + 1, 2) - Math.Pow(B, 2) * A * (2 * Z + B) / (Math.Pow(Z, 2) + Math.Pow(B * Z, 2)) - 1;
+            double den = B * A / Math.Pow(B + 1, 2) - Math.Pow(B, 2) * A * (2 * Z + B) / Math.Pow(Math.Pow(Z, 2) + B * Z, 2) - 1;
             Z = 1 - num / den;
 
             return Z;

@@ -209,6 +209,15 @@ namespace CVCalc.Tests
             sd.caseData.Add(c);
             Assert.Equal(0, Size(ref sd, out msgs));
             Assert.Equal(dpPsi * 6.894757 / 0.133322368, ((SizingCase)sd.caseData[0]).fullOpenDP, 3);
+
+            // Methane at 230 bara, 20 C: one Newton step from Z = 1 lands within 0.005 of the root
+            // of the Redlich-Kwong cubic Z^3 - Z^2 + B(A - B - 1)Z - AB^2 = 0.
+            sd = Input(ValveSeries.CVET, TrimType.Linear, 2, FluidState.Gas);
+            sd.caseData.Add(Case(230, 200, 50000, UOM.kgPerHr));
+            Assert.Equal(0, Size(ref sd, out msgs));
+            double tr = 293.15 / 190.55, rb = 0.0867 * 230 / 45.99 / tr, ra = 4.934 / Math.Pow(tr, 1.5), z = 1;
+            for (int i = 0; i < 50; i++) z -= (z * z * z - z * z + rb * (ra - rb - 1) * z - ra * rb * rb) / (3 * z * z - 2 * z + rb * (ra - rb - 1));
+            Assert.Equal(z, ((SizingCase)sd.caseData[0]).compressibility, 0.005);
         }
 
         [Fact]
