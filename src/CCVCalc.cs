@@ -561,11 +561,13 @@ namespace CVCalc
                         }
                     }
 
-                    // A negative Cv signals that the flow cannot be passed. The case is skipped
-                    // without being written back, so its stored copy keeps valid = true.
+                    // A negative Cv signals that the flow cannot be passed. The case is marked
+                    // invalid and written back before it is skipped.
                     if (lt(sizeCase.valveCv, 0.0))
                     {
                         work.msgList.AddMessage(WARN_REQ_CV_EXCEEDS_RATED_CV, false, work.currentCase.ToString());
+                        sizeCase.valid = false;
+                        work.allCaseData[i] = sizeCase;
                         continue;
                     }
 

@@ -242,6 +242,7 @@ namespace CVCalc.Tests
             sd.caseData.Add(Case(10, 8, 100000, UOM.kgPerHr));
             Assert.Equal(0, Size(ref sd, out msgs));
             Assert.Contains(3, msgs.GetWarnings().Select(m => m.msgId));
+            Assert.False(((SizingCase)sd.caseData[0]).valid);
 
             // Water at 95 C: vapour pressure about 0.85 bara, above the 0.5 bara outlet.
             sd = Input(ValveSeries.TBall, TrimType.QTCV_T1, 3, FluidState.Liquid);
