@@ -734,9 +734,9 @@ namespace CVCalc
 
             // Bissect to find the C100V
             int j = 0;
-            // This loop has no iteration cap, unlike CalcFullOpenDP. It ends only when the opening
-            // from the bisected flow comes within 0.001% of 100.
-            while (gt(Math.Abs(100.0 - sizeCaseTmp.pctOpen), 0.001))
+            // Capped at 1000 iterations, as in CalcFullOpenDP. If the cap is reached, the last
+            // midpoint's flow is returned even though it has not converged.
+            while (gt(Math.Abs(100.0 - sizeCaseTmp.pctOpen), 0.001) && j <= 1000)
             {
                 j++;
                 sizeCaseTmp.flowRate.value = (minFlow + maxFlow) / 2.0;
