@@ -695,7 +695,7 @@ namespace CVCalc
             return nd;
         }
 
-        private TValue CalcIntPress(SizingCase sizeCase, FluidData fd, int valveSizeId, AttenujetData ajData)
+        private TValue CalcIntPress(SizingCase sizeCase, FluidData fd, int valveSizeId, AttenujetData ajData, int depth = 0)
         {
             TValue Pi = new TValue();
 
@@ -783,15 +783,15 @@ namespace CVCalc
             }
 
             // Recurses with the new estimate as inlet pressure until successive values agree
-            // within 0.01 psia. There is no depth limit, so a non-converging case recurses until
-            // the stack runs out.
-            if (gt(Math.Abs(Pi.value - sizeCase.inletPress.value), 0.01))
+            // within 0.01 psia, at most 100 calls deep. A case that has not converged by then
+            // returns its last estimate.
+            if (gt(Math.Abs(Pi.value - sizeCase.inletPress.value), 0.01) && depth < 100)
             {
                 // The case is copied with the new inlet pressure and passed to the recursive call.
                 SizingCase newSizeCase = sizeCase;
                 newSizeCase.inletPress = Pi;
 
-                Pi = CalcIntPress(newSizeCase, fd, valveSizeId, ajData);
+                Pi = CalcIntPress(newSizeCase, fd, valveSizeId, ajData, depth + 1);
             }
 
             return Pi;
