@@ -750,8 +750,8 @@ namespace CVCalc
         /// <returns></returns>
         private double CalcGasDP(double w, double cv, double N, double fp, double y, double x, double p1, double rho1)
         {
-            // This is the gas flow equation solved for x: x = w^2 / ((Cv N Fp Y p1)^2 rho1).
-            return Math.Pow(w, 2.0) / (Math.Pow(cv * N * fp * y * p1, 2.0) * rho1);
+            // This is the gas flow equation solved for x: x = w^2 / ((Cv N Fp Y)^2 p1 rho1).
+            return Math.Pow(w, 2.0) / (Math.Pow(cv * N * fp * y, 2.0) * p1 * rho1);
         }
 
         /// <summary>
