@@ -17,8 +17,8 @@ namespace CVCalc
         {
             DataRow[] actSel, actSel2;
             // Sorting by SPRING_SORT ascending puts the smallest spring size among the rows that
-            // passed first, so row 0 holds the minimum.
-            actSel = work.dtActuatorData.Select("PASSED = TRUE", "SPRING_SORT ASC");
+            // passed with a spring size first, so row 0 holds the minimum.
+            actSel = work.dtActuatorData.Select("PASSED = TRUE AND SPRING_SORT IS NOT NULL", "SPRING_SORT ASC");
             // If no actuator has passed, there is no minimum to keep, and 0 tells the caller none
             // remain.
             if (actSel.Length == 0)

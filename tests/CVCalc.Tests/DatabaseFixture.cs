@@ -25,6 +25,21 @@ namespace CVCalc.Tests
             }
         }
 
+        /// <summary>A copy of the test database with the given SQL run on it; Delete removes it.</summary>
+        public string CopyWith(string sql)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cvcalc-copy-" + Guid.NewGuid().ToString("N") + ".db");
+            File.Copy(DbFile, file);
+            Execute(file, sql);
+            return file;
+        }
+
+        public static void Delete(string file)
+        {
+            SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+        }
+
         public CCVCalc NewCalc()
         {
             CCVCalc calc = new CCVCalc();

@@ -1,6 +1,4 @@
 using System;
-using System.Data.SQLite;
-using System.IO;
 using Xunit;
 using static CalcCommon.CCalcCommon;
 using static CVCalc.CCVCalc;
@@ -68,19 +66,33 @@ namespace CVCalc.Tests
         {
             // Without the single-cylinder rows RPSR-D-10 (springs 10 and 10) is chosen; a second
             // spring '6' (same figures as 10) is below the 4" minimum of 8, so no actuator qualifies.
-            string file = Path.Combine(Path.GetTempPath(), "cvcalc-act-" + Guid.NewGuid().ToString("N") + ".db");
-            File.Copy(db.DbFile, file);
+            string file = db.CopyWith("INSERT INTO ACTUATOR_SPRING_M VALUES (5, '6', 150, 80, 4); DELETE FROM ACTUATOR_NUMBER_M WHERE ACTUATOR_NUMBER_REF LIKE 'RPSR%' AND DOUBLE_CYL_FLAG = 0;");
             try
             {
-                DatabaseFixture.Execute(file, "INSERT INTO ACTUATOR_SPRING_M VALUES (5, '6', 150, 80, 4); DELETE FROM ACTUATOR_NUMBER_M WHERE ACTUATOR_NUMBER_REF LIKE 'RPSR%' AND DOUBLE_CYL_FLAG = 0;");
                 Assert.Equal("RPSR-D-10", Select(ActuatorSeries.RPSR, ActuatorType.SpringReturnFailClosed, 100, out CalcMessageList msgs, new CCVCalc(file)).modelNumber);
                 DatabaseFixture.Execute(file, "UPDATE ACTUATOR_NUMBER_M SET SPRING_CODE_2 = '6' WHERE ACTUATOR_NUMBER_REF = 'RPSR-D-10';");
                 Assert.Null(Select(ActuatorSeries.RPSR, ActuatorType.SpringReturnFailClosed, 100, out msgs, new CCVCalc(file)).modelNumber);
             }
             finally
             {
-                SQLiteConnection.ClearAllPools();
-                File.Delete(file);
+                DatabaseFixture.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ABlankSpringSortTakesNoPartInTheMinimumSpring()
+        {
+            // RPSR-12-1X and RPSR-12-1 tie on control ratio; with no spring sort on the first, the
+            // minimum comes from the second.
+            string file = db.CopyWith("UPDATE ACTUATOR_NUMBER_M SET SPRING_SORT = NULL WHERE ACTUATOR_NUMBER_REF = 'RPSR-12-1X';");
+            try
+            {
+                Assert.Equal("RPSR-12-1", Select(ActuatorSeries.RPSR, ActuatorType.SpringReturnFailClosed, 100, out CalcMessageList msgs, new CCVCalc(file)).modelNumber);
+                Assert.False(msgs.HasErrors());
+            }
+            finally
+            {
+                DatabaseFixture.Delete(file);
             }
         }
 
