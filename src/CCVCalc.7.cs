@@ -604,9 +604,10 @@ namespace CVCalc
 
             // Select specific table by type of serial - ValSpeQ or VC
             string strTbl = this.bValSpeQSizing ? "BELNETOR_ERROR_MSG_M" : "ERROR_MSG_M";
-            // With an ID of 0 there is no query. Any other ID with no row yields whatever
-            // ConvertToString gives for a null scalar, before the prefix is stripped.
-            string strSql = "SELECT ERROR_MSG_REF FROM " + strTbl + " WHERE ERROR_MSG_ID = " + id;
+            // The outside program's tables are keyed by its own code, VALSPEQ_ID. With an ID of 0
+            // there is no query. Any other ID with no row yields whatever ConvertToString gives
+            // for a null scalar, before the prefix is stripped.
+            string strSql = "SELECT ERROR_MSG_REF FROM " + strTbl + " WHERE " + (this.bValSpeQSizing ? "VALSPEQ_ID" : "ERROR_MSG_ID") + " = " + id;
 
             // First convert to string, then remove the CASE prefix from the string
             return ConvertToString(GetScalar(dataConn, strSql)).Replace("CASE %0: ", "");

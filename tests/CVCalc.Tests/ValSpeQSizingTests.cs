@@ -36,10 +36,10 @@ namespace CVCalc.Tests
             };
         }
 
-        private ValSpeQBelnetorSizingData Run(ValSpeQBelnetorSizingData rec, int expectedReturn = 0)
+        private ValSpeQBelnetorSizingData Run(ValSpeQBelnetorSizingData rec, int expectedReturn = 0, string file = null)
         {
             CCVCalc calc = new CCVCalc();
-            calc.SetDataSource(db.DbFile);
+            calc.SetDataSource(file ?? db.DbFile);
             Assert.Equal(expectedReturn, calc.ValSpeQBelnetorSizing(ref rec));
             o.WriteLine(string.Join(" ", GetFieldData(rec)));
             return rec;
@@ -153,6 +153,20 @@ namespace CVCalc.Tests
             ValSpeQBelnetorSizingData rec = Run(Record(1, 100, 12));
             Assert.Equal(11, rec.iErrorID);
             Assert.Equal("Inlet pressure must be greater than outlet pressure", rec.sErrorMessage);
+
+            // The outside program's code differs from the library's message id: the text is
+            // found by the code that is returned.
+            string file = db.CopyWith("UPDATE BELNETOR_ERROR_MSG_M SET VALSPEQ_ID = 1011 WHERE ERROR_MSG_ID = 11; UPDATE ERROR_M SET ERROR_NO = 1011 WHERE ERROR_NO = 11;");
+            try
+            {
+                rec = Run(Record(1, 100, 12), 0, file);
+                Assert.Equal(1011, rec.iErrorID);
+                Assert.Equal("Inlet pressure must be greater than outlet pressure", rec.sErrorMessage);
+            }
+            finally
+            {
+                DatabaseFixture.Delete(file);
+            }
 
             // A small flow below the control range (8, rank 60) with noise above the user's
             // limit (2010, rank 25): the lower rank wins.
