@@ -8,9 +8,6 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Data.Common;
 
-using static CVCalc.CVSizingCalcs;
-using static CVCalc.Dirty;
-
 namespace CVCalc
 {
     [
