@@ -311,7 +311,7 @@ namespace CalcCommon
             TrimType = 2,
             PipeSize = 3,
             PipeSchedule = 4,
-            UOM = 5, pressure = UOM, PRESS = UOM,
+            UOM = 5,
             FluidState = 6,
             seatringType = 7,
             airActions = 8,

@@ -6,69 +6,59 @@ namespace CalcCommon
     public partial class CCalcCommon
     {
         /// <summary>
-        /// Units of measure. One member per unit; the other names a caller uses for the same unit
-        /// are aliases with the same value. No member is 0, so a zero id means "not assigned".
-        /// A pressure difference (psid, kPad) is tagged as gauge and only rescales.
+        /// Units of measure, one member per unit. No member is 0, so a zero id means "not
+        /// assigned". A pressure difference (psid, kPad) is tagged as gauge and only rescales.
         /// </summary>
         public enum UOM : int
         {
             // Absolute pressure
-            psia = 1, PSIA = psia, uomPsia = psia, PRESS_PSIA = psia,
-            bara = 2, BARA = bara, PRESS_BARA = bara,
-            kPaa = 3, kpaa = kPaa, kPaA = kPaa, PRESS_ATM_ABS = kPaa,
+            psia = 1,
+            bara = 2,
+            kPaa = 3,
             mpaa = 4,
             kg_cm2a = 5,
             mmHg = 6,
             // Gauge pressure and pressure difference
-            psig = 11, uomPsig = psig, psid = psig, PRESS_PSID = psig,
+            psig = 11, psid = psig,
             barg = 12,
-            kpag = 13, kPag = kpag, kPad = kpag,
+            kPag = 13, kPad = kPag,
             mpag = 14,
             kg_cm2g = 15,
             // Temperature
-            degF = 21, uomDegF = degF,
-            degC = 22, C = degC,
-            degK = 23, DEGK = degK, TEMP_K = degK, K = degK,
-            degR = 24, TEMP_R = degR,
+            degF = 21,
+            degC = 22,
+            degK = 23,
+            degR = 24,
             // Mass flow
-            lbsPerHr = 31, LBPHR = lbsPerHr,
+            lbsPerHr = 31,
             kgPerHr = 32,
             lbsPerSec = 33,
-            M3 = 34,    // kg/s, the mass flow of the globe outlet Mach number
+            kgPerSec = 34,
             // Actual volume flow (liquids, or gas at flowing conditions)
-            gpm = 41, uomGpm = gpm,
-            m3PerHr = 42, ACMH = m3PerHr,
+            gpm = 41,
+            m3PerHr = 42,
             // Gas volume flow at standard (60 F, 1 atm) and normal (0 C, 1 atm) conditions
             scfh = 51,
-            uomScfd = 52,
+            scfd = 52,
             nm3PerHr = 61,
             // Length and area
-            inch = 71, IN = inch, uomInch = inch,
+            inch = 71,
             mm = 72,
             m = 73,
             ft = 74,
             inch2 = 81,
             ft2 = 82,
             // Velocity
-            fts = 91, VELOCITY_FPS = fts, uomFtPerSec = fts,
+            fts = 91,
             ms = 92,
             // Density
-            kgm3 = 101, KGM3 = kgm3, KGM3_ = kgm3, kgPerM3 = kgm3, uomKgPerCuM = kgm3,
-            lbft3 = 102, LBPFT3 = lbft3, uomLbPerCuFt = lbft3,
+            kgm3 = 101,
+            lbft3 = 102,
             // Viscosity, torque, noise
             VISCOSITY_CP = 111,
             TORQUE_NM = 121,
             TORQUE_FTLBF = 122,
-            dB = 131, DBA = dB, NOISE_LEVEL = dB,
-        }
-
-        /// <summary>The same ids as UOM under the names some callers use.</summary>
-        public enum UOM_ID : int
-        {
-            kPaa = UOM.kPaa,
-            kPag = UOM.kPag,
-            kPad = UOM.kPad,
-            C = UOM.degC,
+            dBA = 131,
         }
 
         // Unit ids the sizing equations work in. Mass flow, absolute pressure, density and liquid
@@ -79,8 +69,8 @@ namespace CalcCommon
         public const int ufGauge = (int)UOM.psig;
         public const int ufPressure = (int)UOM.psig;
         public const int ufDensity = (int)UOM.kgm3;
-        public const int ufMassFlowKGS = (int)UOM.kgPerHr;
-        public const int ufVolFlowLPM = (int)UOM.m3PerHr;
+        public const int ufMassFlowKGH = (int)UOM.kgPerHr;
+        public const int ufVolFlowM3H = (int)UOM.m3PerHr;
         public const int ufTemperatureC = (int)UOM.degC;
         public const int ufKelvin = (int)UOM.degK;
         public const int ufVelocity = (int)UOM.fts;
@@ -112,7 +102,7 @@ namespace CalcCommon
             { UOM.mmHg, new UnitDef(UnitKind.Pressure, 0.133322368) },
             { UOM.psig, new UnitDef(UnitKind.Pressure, 6.894757, 0.0, true) },
             { UOM.barg, new UnitDef(UnitKind.Pressure, 100.0, 0.0, true) },
-            { UOM.kpag, new UnitDef(UnitKind.Pressure, 1.0, 0.0, true) },
+            { UOM.kPag, new UnitDef(UnitKind.Pressure, 1.0, 0.0, true) },
             { UOM.mpag, new UnitDef(UnitKind.Pressure, 1000.0, 0.0, true) },
             { UOM.kg_cm2g, new UnitDef(UnitKind.Pressure, 98.0665, 0.0, true) },
             { UOM.degF, new UnitDef(UnitKind.Temperature, 5.0 / 9.0, 459.67 * 5.0 / 9.0) },
@@ -122,11 +112,11 @@ namespace CalcCommon
             { UOM.lbsPerHr, new UnitDef(UnitKind.MassFlow, 0.45359237) },
             { UOM.kgPerHr, new UnitDef(UnitKind.MassFlow, 1.0) },
             { UOM.lbsPerSec, new UnitDef(UnitKind.MassFlow, 0.45359237 * 3600.0) },
-            { UOM.M3, new UnitDef(UnitKind.MassFlow, 3600.0) },
+            { UOM.kgPerSec, new UnitDef(UnitKind.MassFlow, 3600.0) },
             { UOM.gpm, new UnitDef(UnitKind.VolFlow, 0.227124707) },
             { UOM.m3PerHr, new UnitDef(UnitKind.VolFlow, 1.0) },
             { UOM.scfh, new UnitDef(UnitKind.StdVolFlow, 0.0283168466) },
-            { UOM.uomScfd, new UnitDef(UnitKind.StdVolFlow, 0.0283168466 / 24.0) },
+            { UOM.scfd, new UnitDef(UnitKind.StdVolFlow, 0.0283168466 / 24.0) },
             { UOM.nm3PerHr, new UnitDef(UnitKind.NormVolFlow, 1.0) },
             { UOM.inch, new UnitDef(UnitKind.Length, 0.0254) },
             { UOM.mm, new UnitDef(UnitKind.Length, 0.001) },
@@ -141,7 +131,7 @@ namespace CalcCommon
             { UOM.VISCOSITY_CP, new UnitDef(UnitKind.Viscosity, 1.0) },
             { UOM.TORQUE_NM, new UnitDef(UnitKind.Torque, 1.0) },
             { UOM.TORQUE_FTLBF, new UnitDef(UnitKind.Torque, 1.3558179483) },
-            { UOM.dB, new UnitDef(UnitKind.Noise, 1.0) },
+            { UOM.dBA, new UnitDef(UnitKind.Noise, 1.0) },
         };
 
         private static UnitDef GetUnitDef(int uomId)
@@ -158,7 +148,7 @@ namespace CalcCommon
             {
                 case UOM.psig: return UOM.psia;
                 case UOM.barg: return UOM.bara;
-                case UOM.kpag: return UOM.kPaa;
+                case UOM.kPag: return UOM.kPaa;
                 case UOM.mpag: return UOM.mpaa;
                 case UOM.kg_cm2g: return UOM.kg_cm2a;
                 default: return uom;
@@ -172,7 +162,7 @@ namespace CalcCommon
             {
                 case UOM.psia: return UOM.psig;
                 case UOM.bara: return UOM.barg;
-                case UOM.kPaa: return UOM.kpag;
+                case UOM.kPaa: return UOM.kPag;
                 case UOM.mpaa: return UOM.mpag;
                 case UOM.kg_cm2a: return UOM.kg_cm2g;
                 default: return uom;
@@ -181,8 +171,8 @@ namespace CalcCommon
 
         public enum FluidState : int
         {
-            Liquid = 1, LIQUID = Liquid, fsLiquid = Liquid,
-            Gas = 2, gas = Gas, fsGas = Gas, VAPOR = Gas, Vapor = Gas, actual = Gas,
+            Liquid = 1,
+            Gas = 2,
         }
 
         public struct Densities

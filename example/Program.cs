@@ -66,7 +66,7 @@ class Program
             valveSeries = ValveSeries.TBall, trimType = TrimType.QTCV_T1, valveSizeId = 4, ratingClassId = 1,
             actSeries = ActuatorSeries.RPSR, actType = ActuatorType.SpringReturnFailClosed, shutoffSafetyFactor = 1.0, controlSafetyFactor = 1.0,
         };
-        input.maxDP.Assign(100, UOM.PRESS_PSID);
+        input.maxDP.Assign(100, UOM.psid);
         input.temp.Assign(68, UOM.degF);
         input.supplyPress.Assign(80, UOM.psig);
         input.atmPress.Assign(14.7, UOM.psia);

@@ -386,7 +386,7 @@ namespace CVCalc
             // Mass flow is needed when solving for Cv, DP or the flow function. Cv is an input
             // when solving for flow, DP or the flow function.
             if (input.calcType == CalcType.Cv || input.calcType == CalcType.DP || input.calcType == CalcType.FlowFunction)
-                q = input.flowRate.ConvertTo(ufMassFlowKGS, input.density, FluidState.Gas).value;
+                q = input.flowRate.ConvertTo(ufMassFlowKGH, input.density, FluidState.Gas).value;
             if (input.calcType == CalcType.Flow || input.calcType == CalcType.DP || input.calcType == CalcType.FlowFunction)
                 cv = input.cv;
 
@@ -431,8 +431,8 @@ namespace CVCalc
                 {
                     q = CalcGasFlow(cv, 27.3, input.fp, Y, X, P1, rho1);
                     retOut.flow.value = q;
-                    retOut.flow.uomId = ufMassFlowKGS;
-                    // The flow is worked out in kg/s and converted back to the caller's own flow
+                    retOut.flow.uomId = ufMassFlowKGH;
+                    // The flow is worked out in kg/h and converted back to the caller's own flow
                     // unit.
                     retOut.flow = retOut.flow.ConvertTo(input.flowRate.uomId, input.density, FluidState.Gas);
                     break;
@@ -465,7 +465,7 @@ namespace CVCalc
             double cv = 0.0;
 
             if (input.calcType == CalcType.Cv || input.calcType == CalcType.DP || input.calcType == CalcType.FlowFunction)
-                q = input.flowRate.ConvertTo(ufVolFlowLPM, input.specGrav, false).value;
+                q = input.flowRate.ConvertTo(ufVolFlowM3H, input.specGrav, false).value;
             if (input.calcType == CalcType.Flow || input.calcType == CalcType.DP || input.calcType == CalcType.FlowFunction)
                 cv = input.cv;
 
@@ -497,7 +497,7 @@ namespace CVCalc
                 {
                     q = CalcLiqFlow(cv, 0.865, input.fp, dPsizing, Ks);
                     retOut.flow.value = q;
-                    retOut.flow.uomId = ufVolFlowLPM;
+                    retOut.flow.uomId = ufVolFlowM3H;
                     retOut.flow = retOut.flow.ConvertTo(input.flowRate.uomId, input.specGrav, false);
                     break;
                 }

@@ -19,8 +19,8 @@ namespace CVCalc
             #region Variables
 
             NoiseCalcOutput noiseOut = new NoiseCalcOutput();
-            double p1 = sizeCase.inletPress.ConvertTo(CCalcCommon.UOM.PSIA, work.atmPress).value;
-            double p2 = sizeCase.outletPress.ConvertTo(CCalcCommon.UOM.PSIA, work.atmPress).value;
+            double p1 = sizeCase.inletPress.ConvertTo(CCalcCommon.UOM.psia, work.atmPress).value;
+            double p2 = sizeCase.outletPress.ConvertTo(CCalcCommon.UOM.psia, work.atmPress).value;
             double deltaP = p1 - p2;
             // Dimensionless drop ratio. For the low-noise trims it is scaled by ten before the
             // polynomials below. Example: p1 = 100 psia and p2 = 60 psia give deltaP = 40 and a
@@ -93,7 +93,7 @@ namespace CVCalc
                     Lpeo = 0.0;
                     break;
             }
-            noiseOut.noiseLevel.Assign(Lpeo, CCalcCommon.UOM.DBA);
+            noiseOut.noiseLevel.Assign(Lpeo, CCalcCommon.UOM.dBA);
 
             //calculate pipe id's in meters for use in mach number formulas
             TValue tmp = new TValue();
@@ -113,17 +113,17 @@ namespace CVCalc
 
             #region PARTIALLY VERIFIED
 
-            Vt = sizeCase.flowRate.ConvertTo(CalcCommon.CCalcCommon.UOM.M3, sizeCase.density, CalcCommon.CCalcCommon.FluidState.Gas).value;
+            Vt = sizeCase.flowRate.ConvertTo(CalcCommon.CCalcCommon.UOM.kgPerSec, sizeCase.density, CalcCommon.CCalcCommon.FluidState.Gas).value;
 
             // kPa times 1000 gives Pa, so with R in J/(kmol*K) the sound speed below comes out in
             // m/s.
-            double inletPresAbs = sizeCase.inletPress.ConvertTo(CalcCommon.CCalcCommon.UOM.kPaA, work.atmPress).value * 1000;
+            double inletPresAbs = sizeCase.inletPress.ConvertTo(CalcCommon.CCalcCommon.UOM.kPaa, work.atmPress).value * 1000;
 
-            double outletPresAbs = sizeCase.outletPress.ConvertTo(CalcCommon.CCalcCommon.UOM.kPaA, work.atmPress).value * 1000;
+            double outletPresAbs = sizeCase.outletPress.ConvertTo(CalcCommon.CCalcCommon.UOM.kPaa, work.atmPress).value * 1000;
 
-            Ts = sizeCase.inletTemp.ConvertTo(CalcCommon.CCalcCommon.UOM.K).value;
+            Ts = sizeCase.inletTemp.ConvertTo(CalcCommon.CCalcCommon.UOM.degK).value;
 
-            double density = sizeCase.density.actual.ConvertTo(CalcCommon.CCalcCommon.UOM.KGM3).value;
+            double density = sizeCase.density.actual.ConvertTo(CalcCommon.CCalcCommon.UOM.kgm3).value;
 
             double R = 8314; // kg * m^2 / s^2 * K * kmole
 
@@ -376,7 +376,7 @@ namespace CVCalc
             // Calculate Fb or use the one provided
             sizeData.fluidData.fb = CalcFb_ValSpeQ(vsdata.dFb, vsdata.sFluidName, sizeData.iecTrimTypeId);
 
-            sizeData.maxUserNoiseLevel.Assign(vsdata.dMaxUserNoiseLevel, CalcCommon.CCalcCommon.UOM.DBA);
+            sizeData.maxUserNoiseLevel.Assign(vsdata.dMaxUserNoiseLevel, CalcCommon.CCalcCommon.UOM.dBA);
             sizeData.maxUserLiquidVelocity.Assign(vsdata.dMaxUserLiquidVelocity, velUnits);
             sizeData.cvOversizeFactor = vsdata.dCvOversizeFactor;
 

@@ -103,11 +103,11 @@ namespace CVCalc
         private void AssignDummyVals(ref SizingOutput sizeOutput)
         {
             sizeOutput.fpCvTotal = 1;
-            sizeOutput.noiseLevel.Assign(1, (int)UOM.NOISE_LEVEL);
+            sizeOutput.noiseLevel.Assign(1, (int)UOM.dBA);
             sizeOutput.outletMach = 1;
-            sizeOutput.outletVelocity.Assign(1, (int)UOM.VELOCITY_FPS);
+            sizeOutput.outletVelocity.Assign(1, (int)UOM.fts);
             sizeOutput.downstreamPipeMach = 1;
-            sizeOutput.downstreamPipeVelocity.Assign(1, (int)UOM.VELOCITY_FPS);
+            sizeOutput.downstreamPipeVelocity.Assign(1, (int)UOM.fts);
             sizeOutput.degOpen = 1;
             sizeOutput.pctFlow = 1;
             sizeOutput.pctOpen = 1;
@@ -119,7 +119,7 @@ namespace CVCalc
         #region FP_Cv.cs
         private double CalcDP(double angle, double c1, TValue inletPress, TValue atmPress)
         {
-            double inletPress_psia = inletPress.ConvertTo(UOM.PRESS_PSIA, atmPress).value;
+            double inletPress_psia = inletPress.ConvertTo(UOM.psia, atmPress).value;
 
             return Math.Pow(Math.Asin(angle) / 59.6379 * c1 * 0.98, 2) * inletPress_psia;
         }
@@ -158,10 +158,10 @@ namespace CVCalc
         private double CalcZ(TValue press, TValue atmPress, TValue temp)
         {
             double Z = 1;
-            double press_psia = press.ConvertTo(UOM.PRESS_PSIA, atmPress).value;
-            double temp_R = temp.ConvertTo(UOM.TEMP_R).value;
-            double cp_psia = work.fluidData.critPress.ConvertTo(UOM.PRESS_PSIA, atmPress).value;
-            double ct_R = work.fluidData.critTemp.ConvertTo(UOM.TEMP_R).value;
+            double press_psia = press.ConvertTo(UOM.psia, atmPress).value;
+            double temp_R = temp.ConvertTo(UOM.degR).value;
+            double cp_psia = work.fluidData.critPress.ConvertTo(UOM.psia, atmPress).value;
+            double ct_R = work.fluidData.critTemp.ConvertTo(UOM.degR).value;
 
             // When critical data is missing or not positive, the gas is treated as ideal with Z =
             // 1.
@@ -183,10 +183,10 @@ namespace CVCalc
         private double CalcZ_New(TValue press, TValue atmPress, TValue temp, FluidData fd)
         {
             double Z = 1;
-            double press_bara = press.ConvertTo(UOM.PRESS_BARA, atmPress).value;
-            double temp_K = temp.ConvertTo(UOM.TEMP_K).value;
-            double cp_bara = fd.critPress.ConvertTo(UOM.PRESS_BARA, atmPress).value;
-            double ct_K = fd.critTemp.ConvertTo(UOM.TEMP_K).value;
+            double press_bara = press.ConvertTo(UOM.bara, atmPress).value;
+            double temp_K = temp.ConvertTo(UOM.degK).value;
+            double cp_bara = fd.critPress.ConvertTo(UOM.bara, atmPress).value;
+            double ct_K = fd.critTemp.ConvertTo(UOM.degK).value;
 
             if (lte(cp_bara, 0) || lte(ct_K, 0)) return Z;
 
@@ -263,10 +263,10 @@ namespace CVCalc
             base.InitMessaging(ref work.msgList);
 
             // Standard and normal pressure are both taken as 101.325.
-            work.pressStd = new TValue() { value = 101.325, uomId = (int)UOM.PRESS_ATM_ABS };
-            work.pressNorm = new TValue() { value = 101.325, uomId = (int)UOM.PRESS_ATM_ABS };
-            work.tempStd = new TValue() { value = 288.7, uomId = (int)UOM.TEMP_K };
-            work.tempNorm = new TValue() { value = 273, uomId = (int)UOM.TEMP_K };
+            work.pressStd = new TValue() { value = 101.325, uomId = (int)UOM.kPaa };
+            work.pressNorm = new TValue() { value = 101.325, uomId = (int)UOM.kPaa };
+            work.tempStd = new TValue() { value = 288.7, uomId = (int)UOM.degK };
+            work.tempNorm = new TValue() { value = 273, uomId = (int)UOM.degK };
 
             // The tables must load before dtValveSizes is copied, because the copy below captures
             // whatever InitValveSizeData loaded.
@@ -496,7 +496,7 @@ namespace CVCalc
             
             InitActSpringData();
 
-            double maxDP = actInput.maxDP.ConvertTo(UOM.PRESS_PSID).value;
+            double maxDP = actInput.maxDP.ConvertTo(UOM.psid).value;
             double R = 0;
             double m = 0;
 

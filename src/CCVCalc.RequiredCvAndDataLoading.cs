@@ -285,9 +285,9 @@ namespace CVCalc
 
         private void DoSigmaCalcs(ref SizingCase sizeCase)
         {
-            double inletPress = sizeCase.inletPress.ConvertTo(UOM.BARA, work.atmPress).value;
-            double outletPress = sizeCase.outletPress.ConvertTo(UOM.BARA, work.atmPress).value;
-            double vaporPress = sizeCase.vaporPress.ConvertTo(UOM.BARA, work.atmPress).value;
+            double inletPress = sizeCase.inletPress.ConvertTo(UOM.bara, work.atmPress).value;
+            double outletPress = sizeCase.outletPress.ConvertTo(UOM.bara, work.atmPress).value;
+            double vaporPress = sizeCase.vaporPress.ConvertTo(UOM.bara, work.atmPress).value;
 
             // Service sigma is (P1 - Pv) / (P1 - P2) in bara. When P1 equals P2, the double
             // division gives infinity or NaN rather than throwing.
@@ -717,7 +717,7 @@ namespace CVCalc
             //get elements relative to compressible terminal
             double compressibilityFactor = sizeCase.compressibility;
             /* For real gasses overwrite specified compressibilityFactor */
-            if (gt(work.fluidData.critPress.value, 0) && gt(work.fluidData.critTemp.ConvertTo(UOM.DEGK).value, 0))
+            if (gt(work.fluidData.critPress.value, 0) && gt(work.fluidData.critTemp.ConvertTo(UOM.degK).value, 0))
             {
                 // Z is computed from the real-gas correlation only when both critical pressure and
                 // critical temperature are positive; otherwise the case's compressibility is used.
@@ -725,15 +725,15 @@ namespace CVCalc
             }
 
             sizeCase.density.actual = base.CalcDensity(fd.fluidState, sizeCase.inletPress, work.atmPress, sizeCase.inletTemp,
-                fd.molWt, compressibilityFactor, fd.specGrav, UOM.LBPFT3);
+                fd.molWt, compressibilityFactor, fd.specGrav, UOM.lbft3);
 
-            double Po = sizeCase.outletPress.ConvertTo(UOM.PSIA, work.atmPress).value;
-            double To = sizeCase.inletTemp.ConvertTo(UOM.DEGK).value;
-            double Q = sizeCase.flowRate.ConvertTo(UOM.LBPHR, sizeCase.density, FluidState.Vapor).value;
+            double Po = sizeCase.outletPress.ConvertTo(UOM.psia, work.atmPress).value;
+            double To = sizeCase.inletTemp.ConvertTo(UOM.degK).value;
+            double Q = sizeCase.flowRate.ConvertTo(UOM.lbsPerHr, sizeCase.density, FluidState.Gas).value;
             double sg = fd.specGrav;
             double ratioOfSpecHts = fd.specHtRatio;
-            double Pc = fd.critPress.ConvertTo(UOM.PSIA, work.atmPress).value;
-            double Tc = fd.critTemp.ConvertTo(UOM.DEGK).value;
+            double Pc = fd.critPress.ConvertTo(UOM.psia, work.atmPress).value;
+            double Tc = fd.critTemp.ConvertTo(UOM.degK).value;
 
             // The ratio of specific heats is normalised to 1.4.
             double Gamma = ratioOfSpecHts / 1.4;
@@ -773,13 +773,13 @@ namespace CVCalc
                 Vc = Po / (1 - Math.Pow(z1, 2));
             }
 
-            Pi.Assign(Vc, UOM.PSIA);
+            Pi.Assign(Vc, UOM.psia);
 
             // The inlet pressure is put in psia so it can be compared with Pi, which is always in
             // psia.
-            if (sizeCase.inletPress.uomId != (int)UOM.PSIA)
+            if (sizeCase.inletPress.uomId != (int)UOM.psia)
             {
-                sizeCase.inletPress = sizeCase.inletPress.ConvertTo(UOM.PSIA, work.atmPress);
+                sizeCase.inletPress = sizeCase.inletPress.ConvertTo(UOM.psia, work.atmPress);
             }
 
             // Recurses with the new estimate as inlet pressure until successive values agree

@@ -33,7 +33,7 @@ namespace CVCalc
             if (input.calcType == CalcType.Cv || input.calcType == CalcType.DP)
             {
                 //get the gas flow in standard cubic feet per hour
-                w = input.flowRate.ConvertTo(UOM.scfh, input.density, FluidState.actual).value;
+                w = input.flowRate.ConvertTo(UOM.scfh, input.density, FluidState.Gas).value;
             }
             if (input.calcType == CalcType.Flow || input.calcType == CalcType.DP)
             {
@@ -103,9 +103,9 @@ namespace CVCalc
                         case UOM.kg_cm2g:
                             partial = partial.ConvertTo(UOM.kg_cm2g);
                             break;
-                        case UOM.kpaa:
-                        case UOM.kpag:
-                            partial = partial.ConvertTo(UOM.kpag);
+                        case UOM.kPaa:
+                        case UOM.kPag:
+                            partial = partial.ConvertTo(UOM.kPag);
                             break;
                         case UOM.mpaa:
                         case UOM.mpag:
@@ -196,9 +196,9 @@ namespace CVCalc
                         case UOM.kg_cm2g:
                             partial = partial.ConvertTo(UOM.kg_cm2g);
                             break;
-                        case UOM.kpaa:
-                        case UOM.kpag:
-                            partial = partial.ConvertTo(UOM.kpag);
+                        case UOM.kPaa:
+                        case UOM.kPag:
+                            partial = partial.ConvertTo(UOM.kPag);
                             break;
                         case UOM.mpaa:
                         case UOM.mpag:
@@ -229,11 +229,11 @@ namespace CVCalc
             NoiseCalcOutput noiseOutput = new NoiseCalcOutput();
 
             // kPa * 1000 gives pressures in Pa for the noise equations.
-            double p1 = sizeCase.inletPress.ConvertTo(UOM.kpaa, work.atmPress).value * 1000;
-            double p2 = sizeCase.outletPress.ConvertTo(UOM.kpaa, work.atmPress).value * 1000;
-            double mdot = sizeCase.flowRate.ConvertTo(UOM.kgPerHr, sizeCase.density, FluidState.actual).value;
+            double p1 = sizeCase.inletPress.ConvertTo(UOM.kPaa, work.atmPress).value * 1000;
+            double p2 = sizeCase.outletPress.ConvertTo(UOM.kPaa, work.atmPress).value * 1000;
+            double mdot = sizeCase.flowRate.ConvertTo(UOM.kgPerHr, sizeCase.density, FluidState.Gas).value;
             double t1 = sizeCase.inletTemp.ConvertTo(UOM.degK).value;
-            double rho1 = sizeCase.density.actual.ConvertTo(UOM.kgPerM3).value;
+            double rho1 = sizeCase.density.actual.ConvertTo(UOM.kgm3).value;
             double M = work.fluidData.molWt;
             double gamma = work.fluidData.specHtRatio;
             double cv = sizeCase.cvTotal;
@@ -319,7 +319,7 @@ namespace CVCalc
                 targetNoiseLevel = targetNoiseLevel + GetBelowGradeFactor(work.buriedDepth.ConvertTo(UOM.m).value);
             }
 
-            noiseOutput.noiseLevel.Assign(targetNoiseLevel, UOM.dB);
+            noiseOutput.noiseLevel.Assign(targetNoiseLevel, UOM.dBA);
             noiseOutput.outletMach = M2;
             noiseOutput.downstreamPipeMach = M_down;
 
@@ -428,9 +428,9 @@ namespace CVCalc
         {
             NoiseCalcOutput noiseOutput = new NoiseCalcOutput();
 
-            double p1 = sizeCase.inletPress.ConvertTo(UOM.kpaa, work.atmPress).value * 1000;
-            double p2 = sizeCase.outletPress.ConvertTo(UOM.kpaa, work.atmPress).value * 1000;
-            double pv = sizeCase.vaporPress.ConvertTo(UOM.kpaa, work.atmPress).value * 1000;
+            double p1 = sizeCase.inletPress.ConvertTo(UOM.kPaa, work.atmPress).value * 1000;
+            double p2 = sizeCase.outletPress.ConvertTo(UOM.kPaa, work.atmPress).value * 1000;
+            double pv = sizeCase.vaporPress.ConvertTo(UOM.kPaa, work.atmPress).value * 1000;
             double mdot = sizeCase.flowRate.ConvertTo(UOM.kgPerHr, work.fluidData.specGrav, false).value;
 
             double specGrav = work.fluidData.specGrav;
@@ -479,7 +479,7 @@ namespace CVCalc
                 noiseLevel = noiseLevel + GetBelowGradeFactor(work.buriedDepth.ConvertTo(UOM.m).value);
             }
 
-            noiseOutput.noiseLevel.Assign(noiseLevel, UOM.dB);
+            noiseOutput.noiseLevel.Assign(noiseLevel, UOM.dBA);
 
             return noiseOutput;
         }
@@ -700,7 +700,7 @@ namespace CVCalc
 
             TValue gasPress = new TValue();
             gasPress.value = P2 / 1000;
-            gasPress.uomId = (int)UOM.kpaa;
+            gasPress.uomId = (int)UOM.kPaa;
             double Z = CalcZ_New(gasPress, work.atmPress, new TValue() { value = T, uomId = (int)UOM.degK }, work.fluidData);
 
             double rho09 = P2 * M / (Z * R_bar * T);

@@ -66,7 +66,7 @@ namespace CVCalc
                     sizeCase.pctOpen = this.CalcGlobePctOpen(sizeCase.pctFlow);
                     sizeCase.valveFL = this.GetValveFL(sizeCase.degOpen, sizeCase.pctOpen);
                     sizeCase.valveFd = this.GetValveFd(sizeCase.pctFlow / 100.0, sizeCase.pctOpen);
-                    if (this.work.fluidData.fluidState != FluidState.fsLiquid)
+                    if (this.work.fluidData.fluidState != FluidState.Liquid)
                     {
                         // Outlet velocity uses inlet temperature with outlet pressure, once for
                         // the valve bore and once for the downstream pipe diameter.
@@ -187,7 +187,7 @@ namespace CVCalc
         private TValue CalcGasVelocity(TValue flowRate, TValue temp, TValue outletPress, TValue atmPress, double size, Densities density)
         {
             TValue velocity = default(TValue);
-            double n4 = flowRate.ConvertTo(UOM.scfh, density, FluidState.fsGas).value;
+            double n4 = flowRate.ConvertTo(UOM.scfh, density, FluidState.Gas).value;
             double t2 = temp.ConvertTo(UOM.degR).value;
             double p2 = outletPress.ConvertTo(UOM.psia, atmPress).value;
             double d = size;
@@ -201,8 +201,8 @@ namespace CVCalc
         private TValue CalcGasVelocity_New(TValue flowRate, TValue outletPress, TValue atmPress, Densities density, double size)
         {
             TValue velocity = default(TValue);
-            double v1flow = flowRate.ConvertTo(UOM.ACMH, density, FluidState.fsGas).value;
-            // The ACMH flow is divided by 3600 to give m3/s.
+            double v1flow = flowRate.ConvertTo(UOM.m3PerHr, density, FluidState.Gas).value;
+            // The m3/h flow is divided by 3600 to give m3/s.
             double d = v1flow / 3600.0;  //Convert flow to m3/sec
             double d1 = default(double);
             TValue dSize = new TValue { value = size, uomId = (int)UOM.inch };
@@ -331,7 +331,7 @@ namespace CVCalc
         private SizingOutput SizeOneCase(SizingInput sizeInput)
         {
             SizingOutput sizeOutput = default(SizingOutput);
-            if (this.work.fluidData.fluidState == FluidState.fsLiquid)
+            if (this.work.fluidData.fluidState == FluidState.Liquid)
             {
                 sizeOutput = this.LiquidSizing(sizeInput);
             }
@@ -351,7 +351,7 @@ namespace CVCalc
         private SizingOutput SizeOneCase_New(SizingInput sizeInput)
         {
             SizingOutput sizeOutput = default(SizingOutput);
-            if (this.work.fluidData.fluidState == FluidState.fsLiquid)
+            if (this.work.fluidData.fluidState == FluidState.Liquid)
             {
                 sizeOutput = this.LiquidSizing_New(sizeInput);
             }

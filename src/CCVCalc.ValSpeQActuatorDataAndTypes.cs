@@ -17,9 +17,9 @@ namespace CVCalc
             // assign below keeps whatever value this call gives it.
             ClearVSActuatorOutputs(ref vsData);
             vsData.dSupplyPressure = work.supplyPress.value;
-            // The supply pressure's unit id is converted to the caller's numbering using the PRESS
+            // The supply pressure's unit id is converted to the caller's numbering using the UOM
             // id type. The value itself is copied without unit conversion.
-            vsData.iCalibrationPressureUOM = CVRIDToVSID(work.supplyPress.uomId, IDType.PRESS);
+            vsData.iCalibrationPressureUOM = CVRIDToVSID(work.supplyPress.uomId, IDType.UOM);
             vsData.dTempFactor = work.valve.tempFactor;
 
             // Only Metal and Soft seats are handled. For any other seat type, the three valve

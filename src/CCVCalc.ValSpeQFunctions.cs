@@ -11,17 +11,17 @@ namespace CVCalc
 
 		private void CalcSonicDiameter(TValue flowRate, Densities densities, TValue outletPress, TValue atmPress, double k, TValue outletDensity, ref TValue sonicDiam, ref TValue sonicDiam3rd)
 		{
-			double j = flowRate.ConvertTo(UOM.uomScfd, densities, FluidState.gas).value;
-			double x = outletPress.ConvertTo(UOM.uomPsia, atmPress).value;
-			double ml = outletDensity.ConvertTo(UOM.uomLbPerCuFt).value;
+			double j = flowRate.ConvertTo(UOM.scfd, densities, FluidState.Gas).value;
+			double x = outletPress.ConvertTo(UOM.psia, atmPress).value;
+			double ml = outletDensity.ConvertTo(UOM.lbft3).value;
 
 			// Example: j = 10000 scfd, x = 100 psia, k = 1.3, ml = 0.5 gives √(10000/√65) ≈ 35.22,
 			// times 1.05 ≈ 36.98 in.
 			double km = 1.05 * Math.Sqrt(j / Math.Sqrt(x * k * ml));
 			// Third diameter is √3 times the sonic diameter, e.g. 36.98 gives about 64.05 in.
 			double nm = 1.732 * km;
-			sonicDiam.Assign(km, UOM.uomInch);
-			sonicDiam3rd.Assign(nm, UOM.uomInch);
+			sonicDiam.Assign(km, UOM.inch);
+			sonicDiam3rd.Assign(nm, UOM.inch);
 		}
 
 		private int GetIECTrimType(int vsTrimTypeId)
@@ -68,10 +68,10 @@ namespace CVCalc
 		}
 		private double CalcCriticalFL(TValue inletPress, TValue outletPress, TValue vaporPress, TValue critPress, TValue atmPress)
 		{
-			double p1 = inletPress.ConvertTo(UOM.uomPsia, work.atmPress).value;
-			double p2 = outletPress.ConvertTo(UOM.uomPsia, work.atmPress).value;
-			double pv = vaporPress.ConvertTo(UOM.uomPsia, work.atmPress).value;
-			double pc = critPress.ConvertTo(UOM.uomPsia, work.atmPress).value;
+			double p1 = inletPress.ConvertTo(UOM.psia, work.atmPress).value;
+			double p2 = outletPress.ConvertTo(UOM.psia, work.atmPress).value;
+			double pv = vaporPress.ConvertTo(UOM.psia, work.atmPress).value;
+			double pc = critPress.ConvertTo(UOM.psia, work.atmPress).value;
 
 			double rtnFL = 0;
 			// FL is returned as 0 when vapor pressure is at or above outlet pressure.
@@ -107,10 +107,10 @@ namespace CVCalc
 		private int DetermineFlowState(SizingCase sizeCase)
 		{
 			int rtnState = 0;
-			double p1 = sizeCase.inletPress.ConvertTo(UOM.uomPsia, work.atmPress).value;
-			double p2 = sizeCase.outletPress.ConvertTo(UOM.uomPsia, work.atmPress).value;
-			double pv = sizeCase.vaporPress.ConvertTo(UOM.uomPsia, work.atmPress).value;
-			double pc = work.fluidData.critPress.ConvertTo(UOM.uomPsia, work.atmPress).value;
+			double p1 = sizeCase.inletPress.ConvertTo(UOM.psia, work.atmPress).value;
+			double p2 = sizeCase.outletPress.ConvertTo(UOM.psia, work.atmPress).value;
+			double pv = sizeCase.vaporPress.ConvertTo(UOM.psia, work.atmPress).value;
+			double pc = work.fluidData.critPress.ConvertTo(UOM.psia, work.atmPress).value;
 
 
 			double FL = GetValveFL(sizeCase.pctOpen);
@@ -165,7 +165,7 @@ namespace CVCalc
 			return rtnState;
 		}
 
-		private Densities CalcDensities(TValue pressure, TValue atmPress, TValue temp, FluidData fluidData, UOM uomOut = UOM.uomKgPerCuM, Compressibilities cmp = default(Compressibilities))
+		private Densities CalcDensities(TValue pressure, TValue atmPress, TValue temp, FluidData fluidData, UOM uomOut = UOM.kgm3, Compressibilities cmp = default(Compressibilities))
 		{
 			Densities den = new Densities();
 			// Compressibilities are computed only when the actual value is not positive; otherwise
@@ -206,13 +206,13 @@ namespace CVCalc
 
 		private void VSCalcValveTorques(ref VSActSizingWork work)
 		{
-			double tempF = work.temperature.ConvertTo(UOM.uomDegF).value;
+			double tempF = work.temperature.ConvertTo(UOM.degF).value;
 			double pctFactor = work.valve.pressFactor;
 			double constFactor = work.valve.constFactor;
 			double softSeatFactor = work.valve.softSeatFactor;
 			double metalSeatFactor = work.valve.metalSeatFactor;
-			double prCtrl = work.controlPressureDrop.ConvertTo(UOM.uomPsig, work.atmPress).value;
-			double prShutoff = work.shutoffPressureDrop.ConvertTo(UOM.uomPsig, work.atmPress).value;
+			double prCtrl = work.controlPressureDrop.ConvertTo(UOM.psig, work.atmPress).value;
+			double prShutoff = work.shutoffPressureDrop.ConvertTo(UOM.psig, work.atmPress).value;
 			double safFactorCtrl = work.controlTorqueSafetyFactor;
 			double safFactorShutoff = work.shutoffTorqueSafetyFactor;
 			double auxSafFactor = work.auxSafetyFactor;
@@ -285,7 +285,7 @@ namespace CVCalc
 		private VSActCylinder VSCalcSingleCylinderTorques(VSActCylinder cylinderIn, TValue supplyPress, TValue atmPress, VSActuatorModel actModel)
 		{
 			VSActCylinder cylinder = cylinderIn;
-			double ps = supplyPress.ConvertTo(UOM.uomPsig, atmPress).value;
+			double ps = supplyPress.ConvertTo(UOM.psig, atmPress).value;
 			double d = cylinderIn.bore;
 			double stroke = cylinderIn.stroke;
 			double k1 = cylinder.spring1.rate;
@@ -597,10 +597,10 @@ namespace CVCalc
 				GetVSActuatorCylinderData(ref tmpWork);
 			}
 
-			UOM prsUom = (UOM)VSIDToCVRID(vsData.iPressureUOM, IDType.pressure);
-			UOM tempUom = (UOM)VSIDToCVRID(vsData.iTempUOM, IDType.pressure);
-			UOM atmPresUom = (UOM)VSIDToCVRID(vsData.iAtmPressureUOM, IDType.pressure);
-			UOM calPresUom = (UOM)VSIDToCVRID(vsData.iCalibrationPressureUOM, IDType.pressure);
+			UOM prsUom = (UOM)VSIDToCVRID(vsData.iPressureUOM, IDType.UOM);
+			UOM tempUom = (UOM)VSIDToCVRID(vsData.iTempUOM, IDType.UOM);
+			UOM atmPresUom = (UOM)VSIDToCVRID(vsData.iAtmPressureUOM, IDType.UOM);
+			UOM calPresUom = (UOM)VSIDToCVRID(vsData.iCalibrationPressureUOM, IDType.UOM);
 
 			// Supply pressure defaults to 125 psig when zero or negative.
 			if (gt(vsData.dSupplyPressure, 0))
@@ -609,7 +609,7 @@ namespace CVCalc
 			}
 			else
 			{
-				tmpWork.supplyPress.Assign(125, UOM.uomPsig);
+				tmpWork.supplyPress.Assign(125, UOM.psig);
 			}
 			tmpWork.atmPress.Assign(vsData.dAtmPressure, atmPresUom);
 			tmpWork.temperature.Assign(vsData.dTemperature, tempUom);
@@ -628,25 +628,25 @@ namespace CVCalc
 				switch (tmpWork.valve.ratingClassId)
 				{
 					case 1: //Class 150
-						tmpWork.shutoffPressureDrop.Assign(285, UOM.uomPsig);
+						tmpWork.shutoffPressureDrop.Assign(285, UOM.psig);
 						break;
 					case 2: //Class 300
-						tmpWork.shutoffPressureDrop.Assign(740, UOM.uomPsig);
+						tmpWork.shutoffPressureDrop.Assign(740, UOM.psig);
 						break;
 					case 35: //AnsiComposite
-						tmpWork.shutoffPressureDrop.Assign(990, UOM.uomPsig);
+						tmpWork.shutoffPressureDrop.Assign(990, UOM.psig);
 						break;
 					case 3: //Class 600
-						tmpWork.shutoffPressureDrop.Assign(1480, UOM.uomPsig);
+						tmpWork.shutoffPressureDrop.Assign(1480, UOM.psig);
 						break;
 					case 12: //Class 900
-						tmpWork.shutoffPressureDrop.Assign(2200, UOM.uomPsig);
+						tmpWork.shutoffPressureDrop.Assign(2200, UOM.psig);
 						break;
 					case 13: //Class 1500
-						tmpWork.shutoffPressureDrop.Assign(3705, UOM.uomPsig);
+						tmpWork.shutoffPressureDrop.Assign(3705, UOM.psig);
 						break;
 					case 14: //Class 2500
-						tmpWork.shutoffPressureDrop.Assign(6170, UOM.uomPsig);
+						tmpWork.shutoffPressureDrop.Assign(6170, UOM.psig);
 						break;
 					default:
 						break;
@@ -663,7 +663,7 @@ namespace CVCalc
 			// Atmospheric pressure defaults to 14.7 psia when not positive.
 			if (lte(tmpWork.atmPress.value, 0))
 			{
-				tmpWork.atmPress.Assign(14.7, UOM.uomPsia);
+				tmpWork.atmPress.Assign(14.7, UOM.psia);
 			}
 
 			GetFieldData(vsData, "").ForEach(s =>

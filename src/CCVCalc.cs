@@ -172,9 +172,9 @@ namespace CVCalc
                 // °C and kPa gauge first, as the sizing routine expects.
                 if (input.actSeries == ActuatorSeries.BASIC || input.actSeries == ActuatorSeries.RPDA || input.actSeries == ActuatorSeries.RPSR)
                 {
-                    input.maxDP = input.maxDP.ConvertTo((UOM)UOM_ID.kPad, input.atmPress);
-                    input.temp = input.temp.ConvertTo((UOM)UOM_ID.C);
-                    input.supplyPress = input.supplyPress.ConvertTo((UOM)UOM_ID.kPag, input.atmPress);
+                    input.maxDP = input.maxDP.ConvertTo(UOM.kPad, input.atmPress);
+                    input.temp = input.temp.ConvertTo(UOM.degC);
+                    input.supplyPress = input.supplyPress.ConvertTo(UOM.kPag, input.atmPress);
                     // When no fail position is given, it is derived from the spring-return type.
                     // Other types stay NotApplicable.
                     if (input.failPosition == FailPosition.NotApplicable)
@@ -317,7 +317,7 @@ namespace CVCalc
                 GetFluidData_New(ref work.fluidData);
             }
 
-            if (bValSpeQSizing && work.fluidData.fluidState != FluidState.LIQUID)
+            if (bValSpeQSizing && work.fluidData.fluidState != FluidState.Liquid)
             {
                 if (eq(work.fluidData.molWt, 0.0))
                 {
@@ -334,7 +334,7 @@ namespace CVCalc
             }
 
             // Convert Spec Grav <-> Mol Weight (MW)
-            if (work.fluidData.fluidState != FluidState.LIQUID)
+            if (work.fluidData.fluidState != FluidState.Liquid)
             {
                 if (eq(work.fluidData.molWt, 0.0))
                 {
@@ -348,7 +348,7 @@ namespace CVCalc
 
             // Set default Fb = 1.0 for liquids
             // Set default Fb = 0.4 for multi-component liquids
-            if (work.fluidData.fluidState == FluidState.LIQUID && eq(work.fluidData.fb, 0.0))
+            if (work.fluidData.fluidState == FluidState.Liquid && eq(work.fluidData.fb, 0.0))
             {
                 // A zero Fb is taken as not entered: 0.4 for multi-component liquids, 1.0
                 // otherwise.
@@ -377,7 +377,7 @@ namespace CVCalc
             // Limit to gas media
             if (work.valveSeries != ValveSeries.TBall && work.valveSeries != ValveSeries.V0_35K &&
                 work.valveSeries != ValveSeries.V0_36K && work.valveSeries != ValveSeries.Camflex_35K ||
-                work.fluidData.fluidState == FluidState.LIQUID) work.attenujet = false;
+                work.fluidData.fluidState == FluidState.Liquid) work.attenujet = false;
             work.vsCalcTypeId = sizeData.vsCalcTypeId;
 
             // Get valve limits.
@@ -405,7 +405,7 @@ namespace CVCalc
                     sizeCase.valid = false;
                 }
                 // Check if Z is available
-                if (work.fluidData.fluidState == FluidState.LIQUID && !work.defaultCompViscFlag) sizeCase.valid = sizeCase.valid && sizeCase.vaporPress.Assigned();
+                if (work.fluidData.fluidState == FluidState.Liquid && !work.defaultCompViscFlag) sizeCase.valid = sizeCase.valid && sizeCase.vaporPress.Assigned();
                 else if (!work.defaultCompViscFlag) sizeCase.valid = sizeCase.valid && !eq(sizeCase.compressibility, 0.0);
                 // Calculate outletPress from deltaP (or vice-versa)
                 if (work.inputDeltaP) sizeCase.outletPress.Assign(sizeCase.inletPress.value - sizeCase.deltaP, sizeCase.inletPress.uomId);
@@ -413,14 +413,14 @@ namespace CVCalc
 
                 // Custom fluids (fluidId 0) have no vapor pressure correlation, so zero cannot be
                 // filled in later.
-                if (sizeCase.valid && work.fluidData.fluidState == FluidState.LIQUID && work.fluidData.fluidId == 0 &&
+                if (sizeCase.valid && work.fluidData.fluidState == FluidState.Liquid && work.fluidData.fluidId == 0 &&
                     eq(sizeCase.vaporPress.value, 0.0))
                 {
                     work.msgList.AddMessage(WARN_VAPOR_PRESS_REQUIRED_FOR_CUSTOM_FLUID, false, work.currentCase.ToString());
                     sizeCase.valid = false;
                 }
 
-                if (sizeCase.valid && work.fluidData.fluidState == FluidState.LIQUID && sizeCase.vaporPress >=
+                if (sizeCase.valid && work.fluidData.fluidState == FluidState.Liquid && sizeCase.vaporPress >=
                     (sizeCase.outletPress.GaugeToAbs(sizeData.atmPress)))
                 {
                     work.msgList.AddMessage(WARN_VAPOR_PRESS_EXCEEDS_INLET_OUTLET_PRESS, false, work.currentCase.ToString());
@@ -506,7 +506,7 @@ namespace CVCalc
                         work.tempNorm, work.fluidData.molWt, sizeCase.compressibilityNorm, work.fluidData.specGrav);
 
                     // Get vapor pressure from regressed function (bara) if it's 0 - only if fluid is in database
-                    if (work.fluidData.fluidState == FluidState.LIQUID && work.fluidData.fluidId > 0 &&
+                    if (work.fluidData.fluidState == FluidState.Liquid && work.fluidData.fluidId > 0 &&
                         eq(sizeCase.vaporPress.value, 0.0))
                     {
                         TValue vaporPress = CalcVaporPressureBara(sizeCase.inletTemp);
@@ -578,7 +578,7 @@ namespace CVCalc
                     sizeCase.chokedFlow = work.chokedFlow;
                     sizeCase.valveFL = work.valveFL;
                     // Calc Critical Pressure for Two Phase Flow
-                    if (bValSpeQSizing && work.fluidData.fluidState == FluidState.LIQUID)
+                    if (bValSpeQSizing && work.fluidData.fluidState == FluidState.Liquid)
                     {
                         sizeCase.criticalFL = CalcCriticalFL(sizeCase.inletPress, sizeCase.outletPress, sizeCase.vaporPress,
                             work.fluidData.critPress, work.atmPress);
@@ -586,7 +586,7 @@ namespace CVCalc
                             work.fluidData.specGrav, work.maxUserLiquidVelocity, work.lengthUnits);
                         // Warns when the valve inlet is smaller than the diameter needed to stay
                         // under the user's maximum liquid velocity.
-                        if (lt(GetValveSizeData(work.valveSizeId).inlet_size_in, sizeCase.maxLiquidVelocityDiameter.ConvertTo(UOM.IN).value))
+                        if (lt(GetValveSizeData(work.valveSizeId).inlet_size_in, sizeCase.maxLiquidVelocityDiameter.ConvertTo(UOM.inch).value))
                         {
                             work.msgList.AddMessage(WARN_BODY_VELOCITY_EXCEEDED, false);
                         }
@@ -618,13 +618,13 @@ namespace CVCalc
                     // This should account for attenujet.
                     sizeCase.fullOpenDP = CalcFullOpenDP(sizeCase);
 
-                    if (work.fluidData.fluidState == FluidState.LIQUID) DoSigmaCalcs(ref sizeCase);
+                    if (work.fluidData.fluidState == FluidState.Liquid) DoSigmaCalcs(ref sizeCase);
 
                     // Inlet pressure too low if there is an error (bail before error)
                     if (work.msgList.HasErrors()) return;
 
                     // Calc velocities (liquid or gas) and noise levels (use compressibility.std and density.std)
-                    if (work.fluidData.fluidState != FluidState.LIQUID)
+                    if (work.fluidData.fluidState != FluidState.Liquid)
                     {
                         CCalcCommon.Compressibilities comp = new CCalcCommon.Compressibilities
                         {
@@ -632,7 +632,7 @@ namespace CVCalc
                             norm = sizeCase.compressibilityNorm,
                             std = sizeCase.compressibilityStd
                         };
-                        CCalcCommon.Densities density = CalcDensities(sizeCase.outletPress, work.atmPress, sizeCase.inletTemp, work.fluidData, UOM.KGM3_, comp);
+                        CCalcCommon.Densities density = CalcDensities(sizeCase.outletPress, work.atmPress, sizeCase.inletTemp, work.fluidData, UOM.kgm3, comp);
 
                         sizeCase.outletVelocity = CalcGasVelocity_New(sizeCase.flowRate, sizeCase.outletPress, work.atmPress,
                             density, GetValveSizeData(work.valveSizeId).size_in);
@@ -655,13 +655,13 @@ namespace CVCalc
                     if (bValSpeQSizing)
                     {
                         //Gas & Vapor
-                        if (work.fluidData.fluidState == FluidState.VAPOR)
+                        if (work.fluidData.fluidState == FluidState.Gas)
                         {
                             // For sizing purposes, use data for a density offset at outlet pressure (i.e., flowState 1 density is not iterated in FlowStateMatrix)
                             double z_out = CalcZ_New(sizeCase.outletPress, work.atmPress, sizeCase.inletTemp, work.fluidData);
                             double rho_out = CalcDensity(work.fluidData.fluidState, sizeCase.outletPress, work.atmPress,
-                                sizeCase.inletTemp, work.fluidData.molWt, z_out, 0.0, UOM.KGM3_).value;
-                            TValue rho_offset = new TValue() { value = rho_out, uomId = (Int32)UOM.KGM3_ };
+                                sizeCase.inletTemp, work.fluidData.molWt, z_out, 0.0, UOM.kgm3).value;
+                            TValue rho_offset = new TValue() { value = rho_out, uomId = (Int32)UOM.kgm3 };
                             CalcSonicDiameter(sizeCase.flowRate, sizeCase.density, sizeCase.outletPress, work.atmPress,
                                 work.fluidData.specHtRatio, rho_offset, ref sizeCase.sonicDiameter, ref sizeCase.sonicDiameter3rd);
                             sizeCase.sonicDiameter = sizeCase.sonicDiameter.ConvertTo(work.lengthUnits);
@@ -829,7 +829,7 @@ namespace CVCalc
                 sizeInput.inletPress = sizeCaseTmp.inletPress;
                 sizeInput.outletPress = sizeCaseTmp.intPress;
                 sizeInput.compressibility = CalcZ_New(sizeInput.inletPress, work.atmPress, sizeInput.inletTemp, work.fluidData);
-                sizeInput.density.actual = CalcDensity(FluidState.VAPOR, sizeInput.inletPress, work.atmPress,
+                sizeInput.density.actual = CalcDensity(FluidState.Gas, sizeInput.inletPress, work.atmPress,
                     sizeInput.inletTemp, work.fluidData.molWt, sizeInput.compressibility, work.fluidData.specGrav);
                 flow = SizeOneCase_New(sizeInput).flow;
 
@@ -846,7 +846,7 @@ namespace CVCalc
                 sizeInput.cv = work.ajData.cv;
                 sizeInput.fl = work.ajData.fl;
                 sizeInput.compressibility = CalcZ_New(sizeInput.inletPress, work.atmPress, sizeInput.inletTemp, work.fluidData);
-                sizeInput.density.actual = CalcDensity(FluidState.VAPOR, sizeInput.inletPress, work.atmPress,
+                sizeInput.density.actual = CalcDensity(FluidState.Gas, sizeInput.inletPress, work.atmPress,
                     sizeInput.inletTemp, work.fluidData.molWt, sizeInput.compressibility, work.fluidData.specGrav);
                 flowSmall = SizeOneCase_New(sizeInput).flow;
 
@@ -877,8 +877,8 @@ namespace CVCalc
         {
             TValue intPress = new TValue();
 
-            double Pin = inletPress.ConvertTo((UOM)UOM_ID.kPaa, work.atmPress).value;
-            double Pout = outletPress.ConvertTo((UOM)UOM_ID.kPaa, work.atmPress).value;
+            double Pin = inletPress.ConvertTo(UOM.kPaa, work.atmPress).value;
+            double Pout = outletPress.ConvertTo(UOM.kPaa, work.atmPress).value;
 
             // L is the squared ratio of the valve's effective capacity to the attenuator's,
             // (Cvv·Fpv / Cva·Fpa)².
@@ -888,7 +888,7 @@ namespace CVCalc
             // since it appears as a divisor in the denominator.
             double Pint = ((6.0 - 12.0 * fk * xtv) * L - 18.0 * Math.Pow(fk, 2.0) * Math.Pow(xta, 2.0) + 12.0 * fk * xta + 6.0 * Pout) / (6.0 + 6.0 * L / Pin);
 
-            intPress.Assign(Pint, (Int32)UOM_ID.kPaa); // abs
+            intPress.Assign(Pint, UOM.kPaa); // abs
 
             return intPress;
         }

@@ -25,7 +25,7 @@ namespace CVCalc.Tests
                 valveSeries = ValveSeries.TBall, trimType = TrimType.QTCV_T1, valveSizeId = 4, ratingClassId = 1,
                 actSeries = series, actType = type, shutoffSafetyFactor = 1.0, controlSafetyFactor = 1.0,
             };
-            input.maxDP.Assign(maxDpPsi, UOM.PRESS_PSID);
+            input.maxDP.Assign(maxDpPsi, UOM.psid);
             input.temp.Assign(68, UOM.degF);
             input.supplyPress.Assign(80, UOM.psig);
             input.atmPress.Assign(14.7, UOM.psia);

@@ -17,7 +17,7 @@ namespace CVCalc.Tests
             Assert.Equal(1.0, V(101.325 + 100, UOM.kPaa).ConvertTo(UOM.barg).value, 6);  // standard atmosphere when none is given
             Assert.Equal(V(3, UOM.barg).value, V(3, UOM.barg).GaugeToAbs(atm).ConvertTo(UOM.barg, atm).value, 9);
             // A difference is tagged gauge: it rescales and takes no atmosphere.
-            Assert.Equal(100.0, V(6.894757 * 100, UOM.kPad).ConvertTo(UOM.PRESS_PSID, atm).value, 6);
+            Assert.Equal(100.0, V(6.894757 * 100, UOM.kPad).ConvertTo(UOM.psid, atm).value, 6);
             Assert.True(V(1, UOM.barg) > V(14.0, UOM.psig));
             Assert.True(V(14.0, UOM.psia) < V(0, UOM.psig));
         }
@@ -35,7 +35,7 @@ namespace CVCalc.Tests
         {
             Densities d = new Densities { actual = V(10.0, UOM.kgm3), std = V(1.25, UOM.kgm3), norm = V(1.3, UOM.kgm3) };
             Assert.Equal(1000.0, V(1000, UOM.kgPerHr).ConvertTo(UOM.lbsPerHr, d, FluidState.Gas).value * 0.45359237, 6);
-            Assert.Equal(100.0, V(1000, UOM.kgPerHr).ConvertTo(UOM.ACMH, d, FluidState.Gas).value, 6);
+            Assert.Equal(100.0, V(1000, UOM.kgPerHr).ConvertTo(UOM.m3PerHr, d, FluidState.Gas).value, 6);
             Assert.Equal(1250.0, V(1000 / 0.0283168466, UOM.scfh).ConvertTo(UOM.kgPerHr, d, FluidState.Gas).value, 6);
             Assert.Equal(1300.0, V(1000, UOM.nm3PerHr).ConvertTo((int)UOM.kgPerHr, d).value, 6);
             // Liquids go through specific gravity against water.
