@@ -98,7 +98,7 @@ namespace CVCalc
             // Required Cv equal to the rated Cv still passes, because CheckCv uses less-or-equal.
             if (!CheckCv(sizeCase.cvTotal, work.overallCv))
             {
-                work.msgList.AddMessage(3, false, msgParams);
+                work.msgList.AddMessage(WARN_REQ_CV_EXCEEDS_RATED_CV, false, msgParams);
                 // This flag holds back the percent-of-Cv warning further down, so an oversized
                 // case is not reported twice.
                 overCv = true;
@@ -106,15 +106,15 @@ namespace CVCalc
 
             // make sure that Mach num is ok
             if (!eq(maxMach, 0.0) && gt(sizeCase.outletMach, maxMach))
-                work.msgList.AddMessage(5, false, msgParams);
+                work.msgList.AddMessage(WARN_MAX_OUTLET_VEL_EXCEEDED, false, msgParams);
 
             // make sure ds velocity not too high
             if (!eq(maxDSVel, 0.0) && gt(sizeCase.downstreamPipeVelocity.ConvertTo((UOM)ufVelocity).value, maxDSVel))
-                work.msgList.AddMessage(6, false, msgParams);
+                work.msgList.AddMessage(WARN_MAX_DS_VEL_EXCEEDED, false, msgParams);
 
             // make sure that noise level is ok...
             if (!eq(maxNoise, 0.0) && gt(Math.Truncate(sizeCase.noiseLevel.value), maxNoise))
-                work.msgList.AddMessage(4, false, msgParams); // IDS_WARN_NOISE_TOO_HIGH
+                work.msgList.AddMessage(WARN_MAX_NOISE_EXCEEDED, false, msgParams); // IDS_WARN_NOISE_TOO_HIGH
 
             // check delta-P
             int uomId = (int)(GetGenericPressureUOM((UOM)(sizeCase.inletPress.uomId)));
@@ -122,12 +122,12 @@ namespace CVCalc
             // the inlet pressure so it can be converted to the units of the limit.
             TValue tsDeltaP = new TValue() { value = sizeCase.deltaP, uomId = uomId };
             if (!eq(maxDP, 0.0) && gt(tsDeltaP.ConvertTo(ufPressure).value, maxDP))
-                work.msgList.AddMessage(7, false, msgParams);  // IDS_WARN_DELTA_P_TOO_HIGH
+                work.msgList.AddMessage(WARN_MAX_DP_EXCEEDED, false, msgParams);  // IDS_WARN_DELTA_P_TOO_HIGH
 
             // Both pressures are made absolute psia before subtracting, so the 1000 threshold
             // compares like units. It applies only when attenujet is set.
             if (work.attenujet && gt(sizeCase.intPress.ConvertTo(ufAbsolutePressurePSIA, work.atmPress).value - sizeCase.outletPress.ConvertTo(ufAbsolutePressurePSIA, work.atmPress).value, 1000.0))
-                work.msgList.AddMessage(5317, false, msgParams);
+                work.msgList.AddMessage(WARN_MAX_AJ_DP_EXCEEDED, false, msgParams);
 
             // check % flow
             double pctCv = sizeCase.cvTotal / work.overallCv * 100.0;
@@ -139,25 +139,25 @@ namespace CVCalc
                 // minimum or above the maximum both raise warning 8.
                 if (!eq(minPct, 0.0) && lt(pctCv, minPct) ||
                     !eq(maxPct, 0.0) && gt(pctCv, maxPct))
-                    work.msgList.AddMessage(8, false, msgParams); // IDS_WARN_CV_PCT_TOO_BIG
+                    work.msgList.AddMessage(WARN_CV_OUTSIDE_CTRL_RANGE, false, msgParams); // IDS_WARN_CV_PCT_TOO_BIG
             }
 
             // This applies only to liquids with a known valve FL. Warning 12 is raised when the
             // valve FL is not greater than the service FL.
             if (work.fluidData.fluidState == FluidState.Liquid && gt(sizeCase.valveFL, 0.0) && lte(sizeCase.valveFL, sizeCase.serviceFL))
-                work.msgList.AddMessage(12, false, msgParams);
+                work.msgList.AddMessage(WARN_POSSIBLE_CAVITATION, false, msgParams);
 
             // check for valve size specific valve sizing error conditions
             if (bValSpeQSizing)
             {
                 // The user noise limit is skipped if the database noise warning (4) was already
                 // added. Noise is truncated the same way as above, so 85.9 compares as 85.
-                if (work.msgList.IndexOfWarning(4) == -1 && gt(Math.Truncate(sizeCase.noiseLevel.value), work.maxUserNoiseLevel.value))
-                    work.msgList.AddMessage(2010, false);   // specified noise level exceeded by valve
+                if (work.msgList.IndexOfWarning(WARN_MAX_NOISE_EXCEEDED) == -1 && gt(Math.Truncate(sizeCase.noiseLevel.value), work.maxUserNoiseLevel.value))
+                    work.msgList.AddMessage(WARN_NOISE_EXCEEDS_DESIRED_LIMIT, false);   // specified noise level exceeded by valve
                 // The oversize test scales the rated Cv by cvOversizeFactor and is skipped if the
                 // plain Cv warning (3) is already present.
-                if (work.msgList.IndexOfWarning(3) == -1 && !CheckCv(sizeCase.cvTotal, work.overallCv * work.cvOversizeFactor))
-                    work.msgList.AddMessage(1040, false); // required Cv exceeds oversized valve rating
+                if (work.msgList.IndexOfWarning(WARN_REQ_CV_EXCEEDS_RATED_CV) == -1 && !CheckCv(sizeCase.cvTotal, work.overallCv * work.cvOversizeFactor))
+                    work.msgList.AddMessage(WARN_REQ_CV_EXCEEDS_OVERSIZE_CV, false); // required Cv exceeds oversized valve rating
             }
         }
 

@@ -435,10 +435,10 @@ namespace CVCalc
             // Any other ID returns false.
             switch (vsTrim)
             {
-                case 139:
-                case 140:
-                case 141:
-                case 142:
+                case (int)VSTrimType.QTCV_T1_AJ:
+                case (int)VSTrimType.QTCV_T2_AJ:
+                case (int)VSTrimType.QTCV_T3_AJ:
+                case (int)VSTrimType.QTCV_T4_AJ:
                     flag = true;
                     break;
             }

@@ -262,9 +262,9 @@ namespace CVCalc
 
             base.InitMessaging(ref work.msgList);
 
-            // Standard and normal pressure are both taken as 101.325.
-            work.pressStd = new TValue() { value = 101.325, uomId = (int)UOM.kPaa };
-            work.pressNorm = new TValue() { value = 101.325, uomId = (int)UOM.kPaa };
+            // Standard and normal pressure are both taken as one atmosphere, 101.325 kPa.
+            work.pressStd = new TValue() { value = ATM_KPA, uomId = (int)UOM.kPaa };
+            work.pressNorm = new TValue() { value = ATM_KPA, uomId = (int)UOM.kPaa };
             work.tempStd = new TValue() { value = 288.7, uomId = (int)UOM.degK };
             work.tempNorm = new TValue() { value = 273, uomId = (int)UOM.degK };
 

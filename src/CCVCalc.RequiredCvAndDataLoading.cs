@@ -37,7 +37,7 @@ namespace CVCalc
                 calcCv = output.reqCv;
 
                 ++iterations;
-            } while (gte((Math.Abs(calcCv - prevCv) / calcCv) * 100, 0.1) && iterations <= ERR_NO_VALID_INPUT_VALS);
+            } while (gte((Math.Abs(calcCv - prevCv) / calcCv) * 100, 0.1) && iterations <= 10);
             double result = calcCv;
             // Choked-flow state and xSizing come from the last sizing pass only.
             work.chokedFlow = output.chokedFlow;
@@ -304,7 +304,7 @@ namespace CVCalc
             // Message 12 is raised when service sigma falls below the recommended value; the
             // current case number is passed as its text argument.
             if (lt(globalSigma, recSigma))
-                work.msgList.AddMessage(12, false, new string[] { work.currentCase.ToString() });
+                work.msgList.AddMessage(WARN_POSSIBLE_CAVITATION, false, new string[] { work.currentCase.ToString() });
 
             // Both values are returned to the caller through the ref parameter.
             sizeCase.sigmaService = globalSigma;

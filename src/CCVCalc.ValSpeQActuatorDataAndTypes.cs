@@ -142,9 +142,9 @@ namespace CVCalc
             // The valve data is always reloaded. The actuator data is reloaded only when a model
             // is set.
             work.valve = LoadVSActSizingValveData(work.valve);
-            // A model of 0 (VSActuatorModel.None) means no actuator is chosen, so a
+            // A model of VSActuatorModel.None (0) means no actuator is chosen, so a
             // default-initialised work struct skips the actuator lookup entirely.
-            if (work.actuator.model != 0)
+            if (work.actuator.model != VSActuatorModel.None)
             {
                 // The action is set before LoadVSActuatorData runs, so the actuator passed into
                 // that call already carries its action.

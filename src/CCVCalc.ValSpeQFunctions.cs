@@ -126,39 +126,39 @@ namespace CVCalc
 
 			if (lte(p2, pv))
 			{
-				rtnState = 3; // Noisy flow
+				rtnState = (int)VSFlowState.Flashing;
 			}
 			else if (gt(dP, chokedPress))
 			{
-				rtnState = 2; // Choked flow
+				rtnState = (int)VSFlowState.Cavitation;
 			}
 			else
 			{
-				rtnState = 1; // non-noisy flow
+				rtnState = (int)VSFlowState.Subcritical;
 				if (gte(Xf, Xfz) && lt(dP, chokedPress))
 				{
-					rtnState = 4; // flashing flow
+					rtnState = (int)VSFlowState.Incipient;
 				}
 				else if (lt(Xf, Xfz))
 				{
-					rtnState = 1; // non-noisy flow
+					rtnState = (int)VSFlowState.Subcritical;
 				}
 				else if (gt(dP, chokedPress))
 				{
-					rtnState = 2; // Choked flow
+					rtnState = (int)VSFlowState.Cavitation;
 				}
 			}
-			// Choked and flashing results are reclassified by sigma: recommended at or below
-			// service sigma means no damage expected.
-			if (rtnState == 2 || rtnState == 4)
+			// Choked and incipient cavitation results are reclassified by sigma: recommended at or
+			// below service sigma means no damage expected.
+			if (rtnState == (int)VSFlowState.Cavitation || rtnState == (int)VSFlowState.Incipient)
 			{
 				if (lte(sizeCase.sigmaRecommended, sizeCase.sigmaService))
 				{
-					rtnState = 7;  // Cavitation without damage
+					rtnState = (int)VSFlowState.SigmaOK;  // Cavitation without damage
 				}
 				else
 				{
-					rtnState = 8;  // Possible cavitation damage
+					rtnState = (int)VSFlowState.SeeSigma;  // Possible cavitation damage
 				}
 			}
 
@@ -627,25 +627,25 @@ namespace CVCalc
 			{
 				switch (tmpWork.valve.ratingClassId)
 				{
-					case 1: //Class 150
+					case (int)ANSIRatingClass.Class150:
 						tmpWork.shutoffPressureDrop.Assign(285, UOM.psig);
 						break;
-					case 2: //Class 300
+					case (int)ANSIRatingClass.Class300:
 						tmpWork.shutoffPressureDrop.Assign(740, UOM.psig);
 						break;
 					case 35: //AnsiComposite
 						tmpWork.shutoffPressureDrop.Assign(990, UOM.psig);
 						break;
-					case 3: //Class 600
+					case (int)ANSIRatingClass.Class600:
 						tmpWork.shutoffPressureDrop.Assign(1480, UOM.psig);
 						break;
-					case 12: //Class 900
+					case (int)ANSIRatingClass.Class900:
 						tmpWork.shutoffPressureDrop.Assign(2200, UOM.psig);
 						break;
-					case 13: //Class 1500
+					case (int)ANSIRatingClass.Class1500:
 						tmpWork.shutoffPressureDrop.Assign(3705, UOM.psig);
 						break;
-					case 14: //Class 2500
+					case (int)ANSIRatingClass.Class2500:
 						tmpWork.shutoffPressureDrop.Assign(6170, UOM.psig);
 						break;
 					default:

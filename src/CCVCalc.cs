@@ -540,7 +540,7 @@ namespace CVCalc
                     }
 
                     // Calculate valveCv from flowRate (or vice-versa)
-                    if (!bValSpeQSizing || (bValSpeQSizing && work.vsCalcTypeId == 1))
+                    if (!bValSpeQSizing || (bValSpeQSizing && work.vsCalcTypeId == (int)VSCalcType.Cv))
                     {
                         if (!work.inputPctOpen)
                         {
