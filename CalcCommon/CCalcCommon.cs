@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.Linq;
-using System.Reflection;
 using CalcCommon.ADO.Common;
 
 namespace CalcCommon
@@ -367,22 +366,6 @@ namespace CalcCommon
         public static bool InList<T>(T value, params T[] list)
         {
             return list.Contains(value);
-        }
-
-        /// <summary>"name=value" for each public field of a record, for diagnostics.</summary>
-        public static List<string> GetFieldData(object obj)
-        {
-            return GetFieldData(obj, "");
-        }
-
-        public static List<string> GetFieldData(object obj, string prefix)
-        {
-            List<string> lines = new List<string>();
-            foreach (FieldInfo f in obj.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                lines.Add(prefix + f.Name + "=" + ConvertToString(f.GetValue(obj)));
-            }
-            return lines;
         }
 
         #endregion

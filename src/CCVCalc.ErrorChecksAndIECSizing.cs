@@ -35,7 +35,7 @@ namespace CVCalc
                     // blank size or a larger one clears PASSED, so only minimum-spring actuators
                     // are left.
                     if (row["SPRING_SORT"].ToString() == "" ||
-                        gt(Convert.ToDouble(row["SPRING_SORT"].ToString()), (Double)minSpring))
+                        gt(Convert.ToDouble(row["SPRING_SORT"].ToString()), minSpring))
                         work.dtActuatorData.Rows[i]["PASSED"] = false;
                 }
             }

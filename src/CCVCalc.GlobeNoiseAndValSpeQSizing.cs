@@ -111,8 +111,6 @@ namespace CVCalc
             tmp.uomId = (int)CCalcCommon.UOM.mm;
             outletOD = tmp.ConvertTo(CCalcCommon.UOM.m).value;
 
-            #region PARTIALLY VERIFIED
-
             Vt = sizeCase.flowRate.ConvertTo(CalcCommon.CCalcCommon.UOM.kgPerSec, sizeCase.density, CalcCommon.CCalcCommon.FluidState.Gas).value;
 
             // kPa times 1000 gives Pa, so with R in J/(kmol*K) the sound speed below comes out in
@@ -139,8 +137,6 @@ namespace CVCalc
             // sqrt(1.4*8314*293/29), about 343 m/s. A zero molecular weight makes this infinite,
             // and a zero diameter or density makes the Mach numbers infinite.
             double sqrRoot = Math.Sqrt((kratio * R * Ts) / molweight);
-
-            #endregion PARTIALLY VERIFIED
 
             // 4/(pi*d^2) is the reciprocal of the bore area. The flow per unit area, divided by
             // density and sound speed, gives the Mach number.
@@ -306,11 +302,6 @@ namespace CVCalc
         /// </summary>
         private SizingData ProcessValSpeQInput(ValSpeQBelnetorSizingData vsdata)
         {
-            // file diagnostic 
-
-            List<string> tmp2 = CalcCommon.CCalcCommon.GetFieldData(vsdata);
-            tmp2.ForEach(delegate(string s) { });
-
             SizingData sizeData = new SizingData();
 
             sizeData.caseData = new ArrayList();
@@ -421,9 +412,6 @@ namespace CVCalc
             // Only one case is built. The output step reads caseData[0] alone.
             sizeData.caseData.Add(sizeCase);
 
-            List<string> tmp = CalcCommon.CCalcCommon.GetFieldData(sizeData);
-            tmp.ForEach(delegate(string s) { });
-
             return sizeData;
         }
 
@@ -475,7 +463,6 @@ namespace CVCalc
             vsdata.dSonicDiameter3rd = 0.0;
             vsdata.dCriticalFL = 0.0;
             vsdata.dMaxLiquidVelocityDiameter = 0.0;
-            vsdata.dNoiseLevelDBA = 0.0;
             vsdata.iFlowStateID = 0;
             vsdata.dXt = 0.0;
             vsdata.iErrorID = 0;
@@ -667,8 +654,6 @@ namespace CVCalc
         /// </summary>
         private void SetVSTestOutputs(ref ValSpeQBelnetorSizingData vsdata)
         {
-            vsdata.dValveRatedCv = 1;
-            vsdata.dAttenujetRatedCv = 1;
             vsdata.dValveRatedCv = 1;
             vsdata.dAttenujetRatedCv = 1;
             vsdata.dOverallRatedCv = 1;

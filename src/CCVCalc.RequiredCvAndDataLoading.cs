@@ -38,12 +38,11 @@ namespace CVCalc
 
                 ++iterations;
             } while (gte((Math.Abs(calcCv - prevCv) / calcCv) * 100, 0.1) && iterations <= 10);
-            double result = calcCv;
             // Choked-flow state and xSizing come from the last sizing pass only.
             work.chokedFlow = output.chokedFlow;
             work.xSizing = output.xSizing;
 
-            return result;
+            return calcCv;
         }
 
         /// <summary>

@@ -295,14 +295,13 @@ namespace CVCalc
 
             double M2 = 0;
             double M_down = 0;
-            double P2_atm = p2;
 
             //get estimated noise level
-            double noiseLevel = getNoise(p1, P2_atm, mdot, t1, rho1, FL, Fd, Flp, FLP, cv, D_in, D0_in, ts_in, beta, M, gamma, Kj, Stp, aWeightArray, fArray, out M2, out M_down);
+            double noiseLevel = getNoise(p1, p2, mdot, t1, rho1, FL, Fd, Flp, FLP, cv, D_in, D0_in, ts_in, beta, M, gamma, Kj, Stp, aWeightArray, fArray, out M2, out M_down);
 
             // Pd is the pressure drop ratio in the range 0 to 1, from Pa values. It is passed with
             // the fraction open to the attenuation curve.
-            double Pd = Math.Abs(p1 - P2_atm) / p1;
+            double Pd = Math.Abs(p1 - p2) / p1;
             double pct_open = sizeCase.pctOpen;
             double atten = 0;
 
@@ -359,10 +358,8 @@ namespace CVCalc
 
             // Calc the Sum of all the attenuation parts
             double cumm_atten = 0;
-            var item = default(double);
-            foreach (double item_loopVariable in val_atten)
+            foreach (double item in val_atten)
             {
-                item = item_loopVariable;
                 cumm_atten = cumm_atten + item;
             }
 

@@ -204,9 +204,8 @@ namespace CVCalc
             double v1flow = flowRate.ConvertTo(UOM.m3PerHr, density, FluidState.Gas).value;
             // The m3/h flow is divided by 3600 to give m3/s.
             double d = v1flow / 3600.0;  //Convert flow to m3/sec
-            double d1 = default(double);
             TValue dSize = new TValue { value = size, uomId = (int)UOM.inch };
-            d1 = dSize.ConvertTo(UOM.m).value;
+            double d1 = dSize.ConvertTo(UOM.m).value;
             double area = Math.PI * Math.Pow(d1 / 2.0, 2.0);
             // A zero diameter gives zero velocity instead of a division by zero.
             double vel = eq(area, 0.0) ? 0.0 : (d / area);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Reflection;
 using System.Data;
 
 namespace CVCalc
@@ -70,67 +69,7 @@ namespace CVCalc
             vsData.iErrorID = work.errorCode;
             // The message is looked up from the error id stored on the line above, so the id must
             // be assigned first.
-            vsData.sErrorMessage = (string)GetErrorMsgFromID(vsData.iErrorID);
-            
-            FieldInfo[] publicFieldsOfVSActSizingWork = typeof(VSActSizingWork).GetFields();
-            foreach (FieldInfo F in publicFieldsOfVSActSizingWork)
-            {
-                if (F.Name.Equals("valve", StringComparison.InvariantCultureIgnoreCase))
-                {
-                    FieldInfo[] publicFieldsAndSubFieldsOfVSActSizingValveData = typeof(VSActSizingValveData).GetFields();
-                    foreach (FieldInfo FF in publicFieldsAndSubFieldsOfVSActSizingValveData)
-                    {}
-                }
-                else if (F.Name.Equals("actuator", StringComparison.InvariantCultureIgnoreCase))
-                {
-                    FieldInfo[] publicFieldsAndSubFieldsOfVSActuator = typeof(VSActuator).GetFields();
-                    foreach (FieldInfo FF in publicFieldsAndSubFieldsOfVSActuator)
-                    {
-                        if (FF.Name.Equals("cylinder1", StringComparison.InvariantCultureIgnoreCase))
-                        {
-                            FieldInfo[] publicFieldsAndSubFieldsAndSubFieldsOfVSActCylinder1 = typeof(VSActCylinder).GetFields();
-                            foreach (FieldInfo FFF in publicFieldsAndSubFieldsAndSubFieldsOfVSActCylinder1)
-                            {
-                                if (FFF.Name.Equals("spring1", StringComparison.InvariantCultureIgnoreCase))
-                                {
-                                    FieldInfo[] publicFieldsAndSubFieldsAndSubFieldsAndSubFieldsOfVSActCylinder1Spring1 = typeof(VSActSpring).GetFields();
-                                    foreach (FieldInfo FFFF in publicFieldsAndSubFieldsAndSubFieldsAndSubFieldsOfVSActCylinder1Spring1)
-                                    {}
-                                }
-                                else if (FFF.Name.Equals("spring2", StringComparison.InvariantCultureIgnoreCase))
-                                {
-                                    FieldInfo[] publicFieldsAndSubFieldsAndSubFieldsAndSubFieldsOfVSActCylinder1Spring2 = typeof(VSActSpring).GetFields();
-                                    foreach (FieldInfo FFFF in publicFieldsAndSubFieldsAndSubFieldsAndSubFieldsOfVSActCylinder1Spring2)
-                                    {}
-                                }
-                            }
-                        }
-                        else if (FF.Name.Equals("cylinder2", StringComparison.InvariantCultureIgnoreCase))
-                        {
-                            FieldInfo[] publicFieldsAndSubFieldsAndSubFieldsOfVSActCylinder2 = typeof(VSActCylinder).GetFields();
-                            foreach (FieldInfo FFF in publicFieldsAndSubFieldsAndSubFieldsOfVSActCylinder2)
-                            {
-                                if (FFF.Name.Equals("spring1", StringComparison.InvariantCultureIgnoreCase))
-                                {
-                                    FieldInfo[] publicFieldsAndSubFieldsAndSubFieldsAndSubFieldsOfVSActCylinder2Spring1 = typeof(VSActSpring).GetFields();
-                                    foreach (FieldInfo FFFF in publicFieldsAndSubFieldsAndSubFieldsAndSubFieldsOfVSActCylinder2Spring1)
-                                    {}
-                                }
-                                else if (FFF.Name.Equals("spring2", StringComparison.InvariantCultureIgnoreCase))
-                                {
-                                    FieldInfo[] publicFieldsAndSubFieldsAndSubFieldsAndSubFieldsOfVSActCylinder2Spring2 = typeof(VSActSpring).GetFields();
-                                    foreach (FieldInfo FFFF in publicFieldsAndSubFieldsAndSubFieldsAndSubFieldsOfVSActCylinder2Spring2)
-                                    {}
-                                }
-                            }
-                        }
-                    }
-                }
-            }
-            
-            FieldInfo[] publicFieldsOfValSpeQBelnetorActuatorSizingData = typeof(ValSpeQBelnetorActuatorSizingData).GetFields();
-            foreach (FieldInfo F in publicFieldsOfValSpeQBelnetorActuatorSizingData)
-            {}
+            vsData.sErrorMessage = GetErrorMsgFromID(vsData.iErrorID);
         }
 
         /// <summary>

@@ -666,14 +666,6 @@ namespace CVCalc
 				tmpWork.atmPress.Assign(14.7, UOM.psia);
 			}
 
-			GetFieldData(vsData, "").ForEach(s =>
-			{
-			});
-
-			GetFieldData(tmpWork, "").ForEach(s =>
-			{
-			});
-
 			return tmpWork;
 		}
 	}

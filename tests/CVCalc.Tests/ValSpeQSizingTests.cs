@@ -1,6 +1,5 @@
 using System;
 using Xunit;
-using Xunit.Abstractions;
 using static CalcCommon.CCalcCommon;
 using static CVCalc.CCVCalc;
 
@@ -15,8 +14,7 @@ namespace CVCalc.Tests
     public class ValSpeQSizingTests
     {
         private readonly DatabaseFixture db;
-        private readonly ITestOutputHelper o;
-        public ValSpeQSizingTests(DatabaseFixture db, ITestOutputHelper o) { this.db = db; this.o = o; }
+        public ValSpeQSizingTests(DatabaseFixture db) { this.db = db; }
 
         internal static ValSpeQBelnetorSizingData Record(int fluidType, double flow, double p2)
         {
@@ -41,7 +39,6 @@ namespace CVCalc.Tests
             CCVCalc calc = new CCVCalc();
             calc.SetDataSource(file ?? db.DbFile);
             Assert.Equal(expectedReturn, calc.ValSpeQBelnetorSizing(ref rec));
-            o.WriteLine(string.Join(" ", GetFieldData(rec)));
             return rec;
         }
 
