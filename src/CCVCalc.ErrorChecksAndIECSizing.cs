@@ -459,7 +459,7 @@ namespace CVCalc
             double P1 = input.inletPress.ConvertTo(ufAbsolutePressure, input.atmPress).value;
             double P2 = input.outletPress.ConvertTo(ufAbsolutePressure, input.atmPress).value;
             double Pv = input.vaporPress.ConvertTo(ufAbsolutePressure, input.atmPress).value;
-            double Ks = input.specGrav;
+            double specGrav = input.specGrav;
 
             double q = 0.0;
             double cv = 0.0;
@@ -489,13 +489,13 @@ namespace CVCalc
             {
                 case CalcType.Cv:   // calculate cv
                 {
-                    cv = CalcLiqCv(q, 0.865, input.fp, dPsizing, Ks);
+                    cv = CalcLiqCv(q, 0.865, input.fp, dPsizing, specGrav);
                     retOut.reqCv = cv;
                     break;
                 }
                 case CalcType.Flow:     // calculate Q
                 {
-                    q = CalcLiqFlow(cv, 0.865, input.fp, dPsizing, Ks);
+                    q = CalcLiqFlow(cv, 0.865, input.fp, dPsizing, specGrav);
                     retOut.flow.value = q;
                     retOut.flow.uomId = ufVolFlowM3H;
                     retOut.flow = retOut.flow.ConvertTo(input.flowRate.uomId, input.specGrav, false);
@@ -503,7 +503,7 @@ namespace CVCalc
                 }
                 case CalcType.FlowFunction:
                 {
-                    retOut.flowFunctionVal = CalcLiqFlowFunction(q, cv, 0.865, input.fp, dPsizing, Ks);
+                    retOut.flowFunctionVal = CalcLiqFlowFunction(q, cv, 0.865, input.fp, dPsizing, specGrav);
                     break;
                 }
             }

@@ -33,10 +33,10 @@ namespace CVCalc
             double pipeNoiseFactor = work.pipeNoiseFactor;
 
             double Lpeo;
-            double inletOD;
-            double outletOD;
+            double valveDiam;
+            double outletPipeDiam;
             double Ts;
-            double Vt;
+            double massFlow;
             #endregion Variables
 
             switch (work.trimType)
@@ -102,16 +102,16 @@ namespace CVCalc
             // number. Millimetres are converted to metres so the area is in m^2.
             tmp.value = GetSizeIdData(work.valveSizeId).size_mm;
             tmp.uomId = (int)CCalcCommon.UOM.mm;
-            inletOD = tmp.ConvertTo(CCalcCommon.UOM.m).value;
+            valveDiam = tmp.ConvertTo(CCalcCommon.UOM.m).value;
 
             tmp = new TValue();
             // The outlet pipe's nominal size in mm sets the diameter for the downstream pipe Mach
             // number.
             tmp.value = work.outletPipeData.size_mm;
             tmp.uomId = (int)CCalcCommon.UOM.mm;
-            outletOD = tmp.ConvertTo(CCalcCommon.UOM.m).value;
+            outletPipeDiam = tmp.ConvertTo(CCalcCommon.UOM.m).value;
 
-            Vt = sizeCase.flowRate.ConvertTo(CalcCommon.CCalcCommon.UOM.kgPerSec, sizeCase.density, CalcCommon.CCalcCommon.FluidState.Gas).value;
+            massFlow = sizeCase.flowRate.ConvertTo(CalcCommon.CCalcCommon.UOM.kgPerSec, sizeCase.density, CalcCommon.CCalcCommon.FluidState.Gas).value;
 
             // kPa times 1000 gives Pa, so with R in J/(kmol*K) the sound speed below comes out in
             // m/s.
@@ -131,18 +131,18 @@ namespace CVCalc
 
             // Inlet density scaled by the outlet-to-inlet absolute pressure ratio. Only the ratio
             // of the two pressures matters here, so their common unit cancels.
-            double Fp = (density * outletPresAbs) / inletPresAbs;
+            double outletDensity = (density * outletPresAbs) / inletPresAbs;
 
             // Speed of sound, sqrt(k*R*T/M). Example for air: k = 1.4, T = 293 K and M = 29 give
             // sqrt(1.4*8314*293/29), about 343 m/s. A zero molecular weight makes this infinite,
             // and a zero diameter or density makes the Mach numbers infinite.
-            double sqrRoot = Math.Sqrt((kratio * R * Ts) / molweight);
+            double soundSpeed = Math.Sqrt((kratio * R * Ts) / molweight);
 
             // 4/(pi*d^2) is the reciprocal of the bore area. The flow per unit area, divided by
             // density and sound speed, gives the Mach number.
-            double outletMach = (4 * Vt) / (Math.PI * inletOD * inletOD * Fp * sqrRoot);
+            double outletMach = (4 * massFlow) / (Math.PI * valveDiam * valveDiam * outletDensity * soundSpeed);
 
-            double downstreamPipeMach = (4 * Vt) / (Math.PI * outletOD * outletOD * Fp * sqrRoot);
+            double downstreamPipeMach = (4 * massFlow) / (Math.PI * outletPipeDiam * outletPipeDiam * outletDensity * soundSpeed);
 
             noiseOut.outletMach = outletMach;
             noiseOut.downstreamPipeMach = downstreamPipeMach;

@@ -48,12 +48,12 @@ namespace CVCalc
             double fr = c1 / (Math.PI * Di);
             double fo = fr * c2 / (4 * c0);
             double fg = Math.Sqrt(3) * c0 * c0 / (Math.PI * ts * c1);
-            double pi = 7850;
+            double rhoSteel = 7850;
             double Gx = Gx_fi(fi, fo, fr);
             double Gy = Gy_fi(fi, fo, fr, fg);
             double eta_s = etas_fi(fi);
 
-            return 10 * Math.Log10(8.25e-7 * Math.Pow(c2 / (ts * fi), 2) * Gx / ((rho2 * c2 + 2 * Math.PI * ts * fi * pi * eta_s) / (415 * Gy) + 1)) - deltaTL;
+            return 10 * Math.Log10(8.25e-7 * Math.Pow(c2 / (ts * fi), 2) * Gx / ((rho2 * c2 + 2 * Math.PI * ts * fi * rhoSteel * eta_s) / (415 * Gy) + 1)) - deltaTL;
         }
 
         private double etas_fi(double fi)

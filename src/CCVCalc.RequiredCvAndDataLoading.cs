@@ -258,20 +258,20 @@ namespace CVCalc
 
         private double CalcFp_New(double cv, double valveSizeIn, double inletPipeSizeIn, double outletPipeSizeIn, double kSum)
         {
-            double d = 1;
+            double fp = 1;
 
             /* Only want a valid kSum for this calculation, if we have an invalid kSum, set Fp to the default. */
             if (lte(kSum, 0))
             {
-                return d;
+                return fp;
             }
 
             double valveSize = valveSizeIn;
 
             // Example: with cv 100, kSum 0.5 and valve size 100, cv^2*kSum is 5000 and the divisor
             // is 214000. That gives (1.0234)^-0.5, so Fp is about 0.9885.
-            d = Math.Pow((Math.Pow(cv, 2) * kSum) / (0.00214 * Math.Pow(valveSize, 4)) + 1, -.5);
-            return d;
+            fp = Math.Pow((Math.Pow(cv, 2) * kSum) / (0.00214 * Math.Pow(valveSize, 4)) + 1, -.5);
+            return fp;
         }
 
         private double CalcFlp(double cv, double fl, double valveSizeIn, double ki)

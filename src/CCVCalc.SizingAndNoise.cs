@@ -249,16 +249,16 @@ namespace CVCalc
 
             double Fd = noiseData.fd;
             double FL = noiseData.fl;
-            double Kc = 0;
-            double XT = 0;
+            double kSum = 0;
+            double ki = 0;
 
             double Di = work.inletPipeData.size_mm;
             double D0 = work.outletPipeData.size_mm;
             double D = GetSizeIdData(work.valveSizeId).size_mm;
-            CalcPipeReducerVals(D, Di, D0, out Kc, out XT);
+            CalcPipeReducerVals(D, Di, D0, out kSum, out ki);
 
-            double FLP = CalcFp_New(cv, D, Di, D0, Kc);
-            double Flp = CalcFlp(cv, FL, D, XT);
+            double Fp = CalcFp_New(cv, D, Di, D0, kSum);
+            double Flp = CalcFlp(cv, FL, D, ki);
 
             // A zero Fd or FL returns an empty output with no noise level. The reducer and Fp
             // values above are still calculated first.
@@ -297,7 +297,7 @@ namespace CVCalc
             double M_down = 0;
 
             //get estimated noise level
-            double noiseLevel = getNoise(p1, p2, mdot, t1, rho1, FL, Fd, Flp, FLP, cv, D_in, D0_in, ts_in, beta, M, gamma, Kj, Stp, aWeightArray, fArray, out M2, out M_down);
+            double noiseLevel = getNoise(p1, p2, mdot, t1, rho1, FL, Fd, Flp, Fp, cv, D_in, D0_in, ts_in, beta, M, gamma, Kj, Stp, aWeightArray, fArray, out M2, out M_down);
 
             // Pd is the pressure drop ratio in the range 0 to 1, from Pa values. It is passed with
             // the fraction open to the attenuation curve.
@@ -487,13 +487,13 @@ namespace CVCalc
             double dp = 0;
             double dp_choked = 0;
             double dp_criteria = 0;
-            double w = 0;
+            double Uvc = 0;
             double ql = 0;
-            double go_dot_cd2_dd4 = 0;
+            double Dj = 0;
             double regime_factor = 0;
             double v0 = 0;
             double M0 = 0;
-            double go_dot_cd = 0;
+            double Wm = 0;
             double S0star = 0;
             double Lpi = 0;
             double Lpe1 = 0;
@@ -519,34 +519,34 @@ namespace CVCalc
 
             //calc ratio for where regimes 2 and 3 meat
             dp_criteria = xfz;
-            //calc Go dot Cd^2 / Dd^4 from IEC report sec 7.3.3
+            //calc the jet diameter Dj from IEC report sec 7.3.3
 
-            go_dot_cd2_dd4 = 4.6e-3 * fd * Math.Sqrt(cv * fl);
+            Dj = 4.6e-3 * fd * Math.Sqrt(cv * fl);
 
-            //calc Wt in kg/s from IEC report sec 7.3.3
-            w = (1 / fl) * Math.Sqrt((2 * dp_choked) / rho);
+            //calc the vena contracta velocity Uvc in m/s from IEC report sec 7.3.3
+            Uvc = (1 / fl) * Math.Sqrt((2 * dp_choked) / rho);
 
             //calc intermediate factors
-            go_dot_cd = (mdot * Math.Pow(w, 2) * Math.Pow(fl, 2)) / 2;
-            S0star = 1e-4 * w;
+            Wm = (mdot * Math.Pow(Uvc, 2) * Math.Pow(fl, 2)) / 2;
+            S0star = 1e-4 * Uvc;
 
             regime_factor = 0.32 * S0star * Math.Sqrt((p1 - p2) / dp_choked * (1 / dp_criteria)) * Math.Exp(5 * dp_criteria) * Math.Pow((1 - dp_criteria) / (1 - ql), 0.5) * Math.Pow(ql / dp_criteria, 5) * Math.Pow(ql - dp_criteria, 1.5);
 
             // The regime term is only added above the onset ratio xfz and at or below ql = 1.
             if (lte(ql, 1) && gt(dp, (dp_criteria * (p1 - pv))))
             {
-                v0 = (S0star + regime_factor) * go_dot_cd * rw;
+                v0 = (S0star + regime_factor) * Wm * rw;
             }
             else
             {
-                v0 = S0star * go_dot_cd * rw;
+                v0 = S0star * Wm * rw;
             }
 
             //calc LPI from Refined Liquid Model
             Lpi = 10 * Math.Log10(3.2e9 * v0 * rho / Math.Pow(di, 2));
 
             // calc the sigma factor
-            M0 = 0.036 * Math.Pow(fl, 2) * cv * Math.Pow(fd, 0.75) / (1.17 * Math.Pow(dp_criteria, 1.5) * d * d0) * Math.Pow(1 / (p1 - pv), 0.57) * (w / go_dot_cd2_dd4);
+            M0 = 0.036 * Math.Pow(fl, 2) * cv * Math.Pow(fd, 0.75) / (1.17 * Math.Pow(dp_criteria, 1.5) * d * d0) * Math.Pow(1 / (p1 - pv), 0.57) * (Uvc / Dj);
 
             double M_cd = 6 * M0 * Math.Pow((1 - ql) / (1 - dp_criteria), 2) * Math.Pow(dp_criteria / ql, 2.5);
 
@@ -578,7 +578,7 @@ namespace CVCalc
             {
                 Lpe1 = Lpi + Lpe1m - (10 * Math.Log10((di + (2 * tp) + 2) / (di + (2 * tp))));
 
-                double v0_full = S0star * go_dot_cd * rw;
+                double v0_full = S0star * Wm * rw;
 
                 double Lpi_full = (10 * Math.Log10(3.2e9 * v0_full * rho / Math.Pow(di, 2))) + DLp - (10 * Math.Log10((di + (2 * tp) + 2) / (di + (2 * tp))));
 
@@ -687,12 +687,12 @@ namespace CVCalc
             //7.3.5 STEP 1 -- constants
             double R_bar = 8314d;
 
-            double M0_dot = 0.0046 * Fd * Math.Sqrt(Cv * xt);
+            double Dj = 0.0046 * Fd * Math.Sqrt(Cv * xt);
 
             //7.3.5 STEP 6 -- critical flow factor
-            double[] lpiValues = regimeCalcs(gamma, xt, P1, dm, T, rho1, Pd, M0_dot, Stp, Aeta);
+            double[] lpiValues = regimeCalcs(gamma, xt, P1, dm, T, rho1, Pd, Dj, Stp, Aeta);
 
-            double policy_area = lpiValues[0] * lpiValues[1];
+            double acousticPower = lpiValues[0] * lpiValues[1];
             double S02_star = lpiValues[2];
 
             TValue gasPress = new TValue();
@@ -700,13 +700,13 @@ namespace CVCalc
             gasPress.uomId = (int)UOM.kPaa;
             double Z = CalcZ_New(gasPress, work.atmPress, new TValue() { value = T, uomId = (int)UOM.degK }, work.fluidData);
 
-            double rho09 = P2 * M / (Z * R_bar * T);
+            double rho2 = P2 * M / (Z * R_bar * T);
             double c0 = Math.Sqrt(gamma * R_bar * T / M);
 
             // The first Mach number uses the valve diameter D and the second uses the pipe
             // diameter Di. The caller receives them in that order.
-            M0 = 4 * dm / (Math.PI * (D * D) * rho09 * c0);
-            M2 = 4 * dm / (Math.PI * (Di * Di) * rho09 * c0);
+            M0 = 4 * dm / (Math.PI * (D * D) * rho2 * c0);
+            M2 = 4 * dm / (Math.PI * (Di * Di) * rho2 * c0);
 
             //7.3.5 STEP 8 -- at large distance from valve
             double deltaTL = getDeltaTL(D);
@@ -717,11 +717,11 @@ namespace CVCalc
             if (gt(Ml2, 0.3))
                 Ml2 = 0.3;
             double DLpMatch = 16 * Math.Log10(1 / (1 - Ml2));
-            double Lpi = 10 * Math.Log10(3.2e9 * policy_area * rho09 * c0 / (Di * Di)) + DLpMatch;
+            double Lpi = 10 * Math.Log10(3.2e9 * acousticPower * rho2 * c0 / (Di * Di)) + DLpMatch;
 
             //7.3.6 STEP 3 -- internal source
             double pipeD_i = Math.Min(D, Di);
-            double U2 = 4 * dm / (Math.PI * rho09 * Di * Di) * Di * Di / (beta * pipeD_i * pipeD_i);
+            double U2 = 4 * dm / (Math.PI * rho2 * Di * Di) * Di * Di / (beta * pipeD_i * pipeD_i);
             double M2i = U2 / c0;
 
             double v0 = Math.Pow(10, Aeta) * (M2i * M2i * M2i);
@@ -729,8 +729,8 @@ namespace CVCalc
 
             double S0star = Stp * U2 / pipeD_i;
 
-            double convectionArea = v0 * w0_dot;
-            double DLpFromInternalSource = 10 * Math.Log10(3.2e9 * convectionArea * rho09 * c0 / (Di * Di)) + DLpMatch;
+            double internalAcousticPower = v0 * w0_dot;
+            double DLpFromInternalSource = 10 * Math.Log10(3.2e9 * internalAcousticPower * rho2 * c0 / (Di * Di)) + DLpMatch;
 
             //add in the Pn calcs if the P&R 00 valve series is selected
             if (isPandR00)
@@ -769,7 +769,7 @@ namespace CVCalc
                     Lpe1m = Lpe1m_tmp;
                 }
 
-                Lpe1 = Lpe1m_fi(fArray[i], Di, ts, Lpi, Lpe1m, S02_star, c0, rho09, deltaTL);
+                Lpe1 = Lpe1m_fi(fArray[i], Di, ts, Lpi, Lpe1m, S02_star, c0, rho2, deltaTL);
 
                 //7.3.5 STEP 10 -- total noise level of the e loop
                 double A_weight = LAArray[i];
@@ -785,67 +785,67 @@ namespace CVCalc
         }
 
         /// <summary>
-        /// Regimes are chosen by x against the increasing thresholds Xc, fp_SD, x_4p and x_6p. The
-        /// array returns the policy area, the acoustic efficiency and the Strouhal-based frequency,
+        /// Regimes are chosen by x against the increasing thresholds Xc, xVcc, x_4p and x_6p. The
+        /// array returns the stream power, the acoustic efficiency and the Strouhal-based frequency,
         /// in that order.
         /// </summary>
         private double[] regimeCalcs(double gamma, double FL, double P1, double dm, double T1, double rho1, double x, double Dj, double Stp, double Aeta)
         {
             // This is the critical pressure drop ratio. For gamma = 1.4 it is 1 - 0.528 = 0.472.
-            double fp_SD = 1 - Math.Pow(2 / (gamma + 1), (gamma / (gamma - 1)));
+            double xVcc = 1 - Math.Pow(2 / (gamma + 1), (gamma / (gamma - 1)));
 
-            double Xc = Math.Pow(FL, 2) * fp_SD;
-            double r = (1 - fp_SD) / (1 - Xc);
+            double Xc = Math.Pow(FL, 2) * xVcc;
+            double r = (1 - xVcc) / (1 - Xc);
             double x_4p = (1 - 1 / r * Math.Pow(1 / gamma, gamma / (gamma - 1)));
             double x_6p = (1 - 1 / (22 * r));
 
-            double Mj = 0, c0 = 0, w0_dot = 0, policy_area = 0;
+            double Mj = 0, c0 = 0, eta = 0, streamPower = 0;
 
             if (lte(x, Xc))
             {
                 Mj = Math.Sqrt((2 / (gamma - 1)) * (Math.Pow((1 - (x / (Math.Pow(FL, 2)))), ((1 - gamma) / gamma)) - 1));
-                w0_dot = Math.Pow(10, Aeta) * (Math.Pow(FL, 2) * (Mj * Mj * Mj));
+                eta = Math.Pow(10, Aeta) * (Math.Pow(FL, 2) * (Mj * Mj * Mj));
                 c0 = Math.Sqrt(gamma * P1 / rho1 * Math.Pow((1 - (x / (Math.Pow(FL, 2)))), ((gamma - 1) / gamma)));
                 Stp = Stp * Mj * c0 / Dj;
-                policy_area = dm * (Mj * Mj) * (c0 * c0) / 2;
+                streamPower = dm * (Mj * Mj) * (c0 * c0) / 2;
             }
-            else if (lt(Xc, x) && lte(x, fp_SD))
+            else if (lt(Xc, x) && lte(x, xVcc))
             {
                 Mj = Math.Sqrt((2 / (gamma - 1)) * (Math.Pow((1 / (r * (1 - x))), (gamma - 1) / gamma) - 1));
-                w0_dot = Math.Pow(10, Aeta) * (x / fp_SD) * Math.Pow(Mj, 6.6 * Math.Pow(FL, 2));
+                eta = Math.Pow(10, Aeta) * (x / xVcc) * Math.Pow(Mj, 6.6 * Math.Pow(FL, 2));
                 c0 = Math.Sqrt(2 * gamma * P1 / ((gamma + 1) * rho1));
                 Stp = Stp * Mj * c0 / Dj;
-                policy_area = dm * (c0 * c0) / 2;
+                streamPower = dm * (c0 * c0) / 2;
             }
-            else if (lt(fp_SD, x) && lte(x, x_4p))
+            else if (lt(xVcc, x) && lte(x, x_4p))
             {
                 Mj = Math.Sqrt((2 / (gamma - 1)) * (Math.Pow((1 / (r * (1 - x))), (gamma - 1) / gamma) - 1));
-                w0_dot = Math.Pow(10, Aeta) * Math.Pow(Mj, 6.6 * Math.Pow(FL, 2));
+                eta = Math.Pow(10, Aeta) * Math.Pow(Mj, 6.6 * Math.Pow(FL, 2));
                 c0 = Math.Sqrt(2 * gamma * P1 / ((gamma + 1) * rho1));
                 Stp = Stp * Mj * c0 / Dj;
-                policy_area = dm * (c0 * c0) / 2;
+                streamPower = dm * (c0 * c0) / 2;
             }
             else if (lt(x_4p, x) && lte(x, x_6p))
             {
                 Mj = Math.Sqrt((2 / (gamma - 1)) * (Math.Pow((1 / (r * (1 - x))), (gamma - 1) / gamma) - 1));
-                w0_dot = Math.Pow(10, Aeta) * (Mj * Mj / 2) * Math.Pow(Math.Sqrt(2), 6.6 * Math.Pow(FL, 2));
+                eta = Math.Pow(10, Aeta) * (Mj * Mj / 2) * Math.Pow(Math.Sqrt(2), 6.6 * Math.Pow(FL, 2));
                 c0 = Math.Sqrt(2 * gamma * P1 / ((gamma + 1) * rho1));
                 // sqrt(Mj^2 - 1) requires Mj > 1 in these upper regimes. Otherwise the result is
                 // NaN.
                 Stp = 1.4 * Stp * c0 / (Dj * Math.Sqrt((Mj * Mj) - 1));
-                policy_area = dm * (c0 * c0) / 2;
+                streamPower = dm * (c0 * c0) / 2;
             }
             else
             {
                 Mj = Math.Sqrt(2 / (gamma - 1) * (Math.Pow(22, (gamma - 1) / gamma) - 1));
-                w0_dot = Math.Pow(10, Aeta) * (Mj * Mj / 2) * Math.Pow(Math.Sqrt(2), 6.6 * Math.Pow(FL, 2));
+                eta = Math.Pow(10, Aeta) * (Mj * Mj / 2) * Math.Pow(Math.Sqrt(2), 6.6 * Math.Pow(FL, 2));
                 c0 = Math.Sqrt(2 * gamma * P1 / ((gamma + 1) * rho1));
                 Stp = 1.4 * Stp * c0 / (Dj * Math.Sqrt((Mj * Mj) - 1));
-                policy_area = dm * (c0 * c0) / 2;
+                streamPower = dm * (c0 * c0) / 2;
             }
             double[] returnValues = new double[3];
-            returnValues[0] = policy_area;
-            returnValues[1] = w0_dot;
+            returnValues[0] = streamPower;
+            returnValues[1] = eta;
             returnValues[2] = Stp;
 
             return returnValues;

@@ -94,8 +94,8 @@ namespace CVCalc
 
         private double CalcReducerCv(SizingCase sizeCase)
         {
-            double outletPipeRatio = this.GetSizeIdData(this.work.valveSizeId).size_in / this.work.inletPipeData.size_in;
-            double ycoor = this.CalcYPlotVal(outletPipeRatio);
+            double inletPipeRatio = this.GetSizeIdData(this.work.valveSizeId).size_in / this.work.inletPipeData.size_in;
+            double ycoor = this.CalcYPlotVal(inletPipeRatio);
             // Turns the plot value into a Cv as 10^((6.642 + y) * 0.30111); with y = 0 this gives
             // 10^2.0 = 100, and the reducer path then scales it by 1.8257.
             double reducerCv = Math.Pow(10.0, (6.642 + ycoor) * 0.30111);
@@ -187,13 +187,13 @@ namespace CVCalc
         private TValue CalcGasVelocity(TValue flowRate, TValue temp, TValue outletPress, TValue atmPress, double size, Densities density)
         {
             TValue velocity = default(TValue);
-            double n4 = flowRate.ConvertTo(UOM.scfh, density, FluidState.Gas).value;
+            double flowScfh = flowRate.ConvertTo(UOM.scfh, density, FluidState.Gas).value;
             double t2 = temp.ConvertTo(UOM.degR).value;
             double p2 = outletPress.ConvertTo(UOM.psia, atmPress).value;
             double d = size;
             // Velocity in ft/s from scfh flow, degR and psia, with d in inches. For example, 10000
             // scfh at 520 R and 100 psia in a 2 in bore: 0.00144*520*10000/(4*100) = 18.72 ft/s.
-            double vel = 0.00144 * t2 * n4 / (Math.Pow(d, 2.0) * p2);
+            double vel = 0.00144 * t2 * flowScfh / (Math.Pow(d, 2.0) * p2);
             velocity.Assign(vel, UOM.fts);
             return velocity;
         }
@@ -201,14 +201,14 @@ namespace CVCalc
         private TValue CalcGasVelocity_New(TValue flowRate, TValue outletPress, TValue atmPress, Densities density, double size)
         {
             TValue velocity = default(TValue);
-            double v1flow = flowRate.ConvertTo(UOM.m3PerHr, density, FluidState.Gas).value;
+            double flowM3h = flowRate.ConvertTo(UOM.m3PerHr, density, FluidState.Gas).value;
             // The m3/h flow is divided by 3600 to give m3/s.
-            double d = v1flow / 3600.0;  //Convert flow to m3/sec
+            double flowM3s = flowM3h / 3600.0;  //Convert flow to m3/sec
             TValue dSize = new TValue { value = size, uomId = (int)UOM.inch };
-            double d1 = dSize.ConvertTo(UOM.m).value;
-            double area = Math.PI * Math.Pow(d1 / 2.0, 2.0);
+            double diam_m = dSize.ConvertTo(UOM.m).value;
+            double area = Math.PI * Math.Pow(diam_m / 2.0, 2.0);
             // A zero diameter gives zero velocity instead of a division by zero.
-            double vel = eq(area, 0.0) ? 0.0 : (d / area);
+            double vel = eq(area, 0.0) ? 0.0 : (flowM3s / area);
             velocity.Assign(vel, UOM.ms);
             velocity = velocity.ConvertTo(work.velUnits);
             return velocity;
@@ -220,11 +220,11 @@ namespace CVCalc
             double q2 = flowRate.ConvertTo(UOM.lbsPerSec, specGrav, false).value;
             TValue areaT = new TValue { value = Math.PI * Math.Pow(diam_in / 2.0, 2.0), uomId = (int)UOM.inch2 };
             double da = areaT.ConvertTo(UOM.ft2).value;
-            // The density of water, 62.305 lb/ft3, times the specific gravity. The reciprocal is
-            // taken below, and zero density gives zero velocity.
+            // The density of water, 62.305 lb/ft3, times the specific gravity. Its reciprocal, the
+            // specific volume, is taken below, and zero density gives zero velocity.
             TValue densityT = new TValue { value = specGrav * 62.305, uomId = (int)UOM.lbft3 };
-            double density = lte(densityT.value, 0.0) ? 0.0 : 1.0 / densityT.value;
-            double vel = q2 * density / da;
+            double specVolume = lte(densityT.value, 0.0) ? 0.0 : 1.0 / densityT.value;
+            double vel = q2 * specVolume / da;
             velocity.Assign(vel, UOM.fts);
             velocity = velocity.ConvertTo(work.velUnits);
             return velocity;

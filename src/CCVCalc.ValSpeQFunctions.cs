@@ -11,17 +11,17 @@ namespace CVCalc
 
 		private void CalcSonicDiameter(TValue flowRate, Densities densities, TValue outletPress, TValue atmPress, double k, TValue outletDensity, ref TValue sonicDiam, ref TValue sonicDiam3rd)
 		{
-			double j = flowRate.ConvertTo(UOM.scfd, densities, FluidState.Gas).value;
-			double x = outletPress.ConvertTo(UOM.psia, atmPress).value;
-			double ml = outletDensity.ConvertTo(UOM.lbft3).value;
+			double flowScfd = flowRate.ConvertTo(UOM.scfd, densities, FluidState.Gas).value;
+			double p2 = outletPress.ConvertTo(UOM.psia, atmPress).value;
+			double rho2 = outletDensity.ConvertTo(UOM.lbft3).value;
 
-			// Example: j = 10000 scfd, x = 100 psia, k = 1.3, ml = 0.5 gives √(10000/√65) ≈ 35.22,
+			// Example: 10000 scfd, p2 = 100 psia, k = 1.3, rho2 = 0.5 lb/ft3 gives √(10000/√65) ≈ 35.22,
 			// times 1.05 ≈ 36.98 in.
-			double km = 1.05 * Math.Sqrt(j / Math.Sqrt(x * k * ml));
+			double diam = 1.05 * Math.Sqrt(flowScfd / Math.Sqrt(p2 * k * rho2));
 			// Third diameter is √3 times the sonic diameter, e.g. 36.98 gives about 64.05 in.
-			double nm = 1.732 * km;
-			sonicDiam.Assign(km, UOM.inch);
-			sonicDiam3rd.Assign(nm, UOM.inch);
+			double diam3rd = 1.732 * diam;
+			sonicDiam.Assign(diam, UOM.inch);
+			sonicDiam3rd.Assign(diam3rd, UOM.inch);
 		}
 
 		private int GetIECTrimType(int vsTrimTypeId)
@@ -207,7 +207,7 @@ namespace CVCalc
 		private void VSCalcValveTorques(ref VSActSizingWork work)
 		{
 			double tempF = work.temperature.ConvertTo(UOM.degF).value;
-			double pctFactor = work.valve.pressFactor;
+			double pressFactor = work.valve.pressFactor;
 			double constFactor = work.valve.constFactor;
 			double softSeatFactor = work.valve.softSeatFactor;
 			double metalSeatFactor = work.valve.metalSeatFactor;
@@ -233,16 +233,16 @@ namespace CVCalc
 			{
 				tempFactor = 1.0;
 			}
-			tShutOffSoft = (pctFactor * prShutoff + constFactor) * softSeatFactor * tempFactor * safFactorShutoff;
-			tCtrlSoft = (pctFactor * prCtrl + constFactor) * softSeatFactor * tempFactor * safFactorCtrl;
+			tShutOffSoft = (pressFactor * prShutoff + constFactor) * softSeatFactor * tempFactor * safFactorShutoff;
+			tCtrlSoft = (pressFactor * prCtrl + constFactor) * softSeatFactor * tempFactor * safFactorCtrl;
 			// Extra control torque at a fixed 100 pressure drop, computed only for RPSR fail-open;
 			// it does not get the auxiliary factor applied below.
 			double tCtrlSoft100 = work.actuator.model == VSActuatorModel.RPSR && work.valve.failPosition == FailPosition.Open
-			  ? (pctFactor * 100 + constFactor) * softSeatFactor * tempFactor * safFactorCtrl : 0;
-			tShutOffMetal = (pctFactor * prShutoff + constFactor) * metalSeatFactor * tempFactor * safFactorShutoff;
-			tCtrlMetal = (pctFactor * prCtrl + constFactor) * metalSeatFactor * tempFactor * safFactorCtrl;
+			  ? (pressFactor * 100 + constFactor) * softSeatFactor * tempFactor * safFactorCtrl : 0;
+			tShutOffMetal = (pressFactor * prShutoff + constFactor) * metalSeatFactor * tempFactor * safFactorShutoff;
+			tCtrlMetal = (pressFactor * prCtrl + constFactor) * metalSeatFactor * tempFactor * safFactorCtrl;
 			double tCtrlMetal100 = work.actuator.model == VSActuatorModel.RPSR && work.valve.failPosition == FailPosition.Open
-			  ? (pctFactor * 100 + constFactor) * metalSeatFactor * tempFactor * safFactorCtrl : 0;
+			  ? (pressFactor * 100 + constFactor) * metalSeatFactor * tempFactor * safFactorCtrl : 0;
 
 			// Auxiliary factor multiplies on top of the control or shutoff safety factor for the
 			// four main torques.

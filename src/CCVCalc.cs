@@ -834,9 +834,9 @@ namespace CVCalc
                 flow = SizeOneCase_New(sizeInput).flow;
 
                 double dSizeIdVal = GetSizeIdData(work.valveSizeId).size_in;
-                double fp = 0.0, xtt = 0.0, finOutSizeRatio = 0.0;
+                double fp = 0.0, flp = 0.0, xtp = 0.0;
                 CalcPipeGeometryFactors(work.ajData.xt, work.ajData.fl, work.ajData.cv,
-                    dSizeIdVal, dSizeIdVal, work.outletPipeData.id_in, ref fp, ref xtt, ref finOutSizeRatio);
+                    dSizeIdVal, dSizeIdVal, work.outletPipeData.id_in, ref fp, ref flp, ref xtp);
 
                 sizeInput = BuildSizingInputStruct(sizeCaseTmp, CalcType.Flow);
                 sizeInput.inletPress = sizeCaseTmp.intPress;
